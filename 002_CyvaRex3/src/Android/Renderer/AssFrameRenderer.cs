@@ -1,0 +1,512 @@
+using Android.Graphics;
+using Android.OS;
+using Android.Text;
+using CyvaRex.Extensions;
+using CyvaRex.Helpers;
+using CyvaRex.Subtitle.Tags;
+using System;
+using System.Linq;
+
+namespace CyvaRex.Subtitle.Renderer
+{
+	public class AssFrameRenderer
+	{
+		private readonly Bitmap[] canvasBitmap = new Bitmap[3];
+		private int index;
+		private int canvasWidth;
+		private int canvasHeight;
+
+		public int[] Indices { get; set; }
+		public SubtitleData SubtitleData { get; }
+
+		public AssFrameRenderer(int[] indices, SubtitleData subtitleData)
+		{
+			Indices = indices;
+			SubtitleData = subtitleData;
+			canvasWidth = subtitleData.Properties.PlayResX;
+			canvasHeight = subtitleData.Properties.PlayResY;
+		}
+
+		public void Recycle()
+		{
+			foreach (var item in canvasBitmap)
+				if (item != null)
+					item.Recycle();
+		}
+
+		public Bitmap Render(int elementsLimit, int currentTime = -1)
+		{
+			if (canvasBitmap[index] == null || canvasBitmap[index].IsRecycled)
+			{
+				canvasWidth = SubtitleData.Properties.PlayResX;
+				canvasHeight = SubtitleData.Properties.PlayResY;
+				canvasBitmap[index] = Bitmap.CreateBitmap(canvasWidth, canvasHeight, Bitmap.Config.Argb8888);
+			}
+			else if (canvasWidth != SubtitleData.Properties.PlayResX ||
+					canvasHeight != SubtitleData.Properties.PlayResY ||
+					canvasBitmap[index].Width != canvasWidth ||
+					canvasBitmap[index].Height != canvasHeight)
+			{
+				canvasWidth = SubtitleData.Properties.PlayResX;
+				canvasHeight = SubtitleData.Properties.PlayResY;
+				canvasBitmap[index].Reconfigure(canvasWidth, canvasHeight, Bitmap.Config.Argb8888);
+			}
+
+			canvasBitmap[index].EraseColor(0);
+			var canvas = new Canvas(canvasBitmap[index]);
+
+			var orderedIndices = Indices.OrderBy(index => SubtitleData.Items[index].Layer);
+			int count = 0;
+
+			foreach (var item in orderedIndices)
+			{
+				var realitem = SubtitleData.Items[item];
+				if (realitem.EventType == EventType.Comment) continue;
+
+				var textPaint = new TextPaint { AntiAlias = true };
+
+				var style = SubtitleData.Styles.Find(style => style.Name == realitem.StyleName);
+				if (style == null) style = SubtitleStyle.DefaultStyles[0];
+				style = style.Copy();
+
+				var tags = realitem.Tags;
+				(float, float)? position = null;
+				float? rotationZ = null;
+				if (tags != null)
+				{
+					foreach (var tag in tags)
+					{
+						switch (tag)
+						{
+							case AssTagBorder test: style.Outline = test.Size; break;
+							case AssTagXBorder test: style.Outline = test.Size; break;
+							case AssTagYBorder test: style.Outline = test.Size; break;
+							case AssTagShadow test: style.Shadow = test.Size; break;
+							case AssTagXShadow test: style.ShadowX = test.Size; break;
+							case AssTagYShadow test: style.ShadowY = test.Size; break;
+							case AssTagLetterSpacing test: style.LetterSpacing = test.Spacing; break;
+							case AssTagPosition test: position = test.Position; break;
+							case AssTagRotationOrigin test: style.Pivot = test.Position; break;
+							case AssTagMove test:
+								{
+									float start;
+									float end;
+									if (test.StartTime == 0 && test.EndTime == 0)
+									{
+										start = realitem.StartTime;
+										end = realitem.EndTime;
+									}
+									else
+									{
+										start = realitem.StartTime + test.StartTime;
+										end = realitem.StartTime + test.EndTime;
+									}
+									float totalTime = end - start;
+									if (totalTime < 0) break;
+									float currentDuration = currentTime - start;
+									if (currentDuration < 0) continue;
+									float percentage = currentDuration / totalTime;
+									float xDistance = percentage * (test.EndPosition.Item1 - test.StartPosition.Item1);
+									float yDistance = percentage * (test.EndPosition.Item2 - test.StartPosition.Item2);
+									position = (test.StartPosition.Item1 + xDistance, test.StartPosition.Item2 + yDistance);
+									break;
+								}
+							case AssTagFadeComplex test:
+								{
+									if (currentTime >= realitem.StartTime && currentTime <= realitem.StartTime + test.Time1)
+									{
+										style.PrimaryColour.A = (int)test.Alpha1;
+										style.SecondaryColour.A = (int)test.Alpha1;
+										style.BackColour.A = (int)test.Alpha1;
+										style.OutlineColour.A = (int)test.Alpha1;
+									}
+									else if (currentTime >= realitem.StartTime + test.Time1 && currentTime <= realitem.StartTime + test.Time2)
+									{
+										float start = realitem.StartTime + test.Time1;
+										float end = realitem.StartTime + test.Time2;
+										float totalTime = test.Time2 - test.Time1;
+										if (start < 0) break;
+										float passedTime = currentTime - start;
+										if (passedTime < 0) continue;
+										float percentage = passedTime / totalTime;
+										int alpha = (int)Math.Round((percentage * (test.Alpha2 - test.Alpha1)) + test.Alpha1);
+										style.PrimaryColour.A = alpha;
+										style.SecondaryColour.A = alpha;
+										style.BackColour.A = alpha;
+										style.OutlineColour.A = alpha;
+									}
+									else if (currentTime >= realitem.StartTime + test.Time2 && currentTime <= realitem.StartTime + test.Time3)
+									{
+										style.PrimaryColour.A = (int)test.Alpha2;
+										style.SecondaryColour.A = (int)test.Alpha2;
+										style.BackColour.A = (int)test.Alpha2;
+										style.OutlineColour.A = (int)test.Alpha2;
+									}
+									else if (currentTime >= realitem.StartTime + test.Time3 && currentTime <= realitem.StartTime + test.Time4)
+									{
+										float start = realitem.StartTime + test.Time3;
+										float end = realitem.StartTime + test.Time4;
+										float totalTime = test.Time4 - test.Time3;
+										if (start < 0) break;
+										float passedTime = currentTime - start;
+										if (passedTime < 0) continue;
+										float percentage = passedTime / totalTime;
+										int alpha = (int)Math.Round((percentage * (test.Alpha3 - test.Alpha2)) + test.Alpha2);
+										style.PrimaryColour.A = alpha;
+										style.SecondaryColour.A = alpha;
+										style.BackColour.A = alpha;
+										style.OutlineColour.A = alpha;
+									}
+									else if (currentTime >= realitem.StartTime + test.Time4 && currentTime <= realitem.EndTime)
+									{
+										style.PrimaryColour.A = (int)test.Alpha3;
+										style.SecondaryColour.A = (int)test.Alpha3;
+										style.BackColour.A = (int)test.Alpha3;
+										style.OutlineColour.A = (int)test.Alpha3;
+									}
+									break;
+								}
+							case AssTagFade test:
+								{
+									if (currentTime >= realitem.StartTime && currentTime <= realitem.StartTime + test.StartTime)
+									{
+										float start = realitem.StartTime;
+										float end = realitem.StartTime + test.StartTime;
+										float totalTime = test.StartTime;
+										if (start < 0) break;
+										float passedTime = currentTime - start;
+										if (passedTime < 0) continue;
+										float percentage = passedTime / totalTime;
+										style.PrimaryColour.InvertAlpha();
+										style.SecondaryColour.InvertAlpha();
+										style.BackColour.InvertAlpha();
+										style.OutlineColour.InvertAlpha();
+										style.PrimaryColour.A = (int)Math.Round(style.PrimaryColour.A * percentage);
+										style.SecondaryColour.A = (int)Math.Round(style.SecondaryColour.A * percentage);
+										style.BackColour.A = (int)Math.Round(style.BackColour.A * percentage);
+										style.OutlineColour.A = (int)Math.Round(style.OutlineColour.A * percentage);
+										style.PrimaryColour.InvertAlpha();
+										style.SecondaryColour.InvertAlpha();
+										style.BackColour.InvertAlpha();
+										style.OutlineColour.InvertAlpha();
+									}
+									else if (currentTime <= realitem.EndTime && currentTime >= realitem.EndTime - test.EndTime)
+									{
+										float totalTime = realitem.EndTime - test.EndTime;
+										float end = realitem.EndTime;
+										float start = test.EndTime;
+										if (totalTime < 0) break;
+										float currentDuration = currentTime - totalTime;
+										if (currentDuration < 0) continue;
+										float percentage = currentDuration / start;
+										style.PrimaryColour.InvertAlpha();
+										style.SecondaryColour.InvertAlpha();
+										style.BackColour.InvertAlpha();
+										style.OutlineColour.InvertAlpha();
+										style.PrimaryColour.A = (int)Math.Round(style.PrimaryColour.A * (1 - percentage));
+										style.SecondaryColour.A = (int)Math.Round(style.SecondaryColour.A * (1 - percentage));
+										style.BackColour.A = (int)Math.Round(style.BackColour.A * (1 - percentage));
+										style.OutlineColour.A = (int)Math.Round(style.OutlineColour.A * (1 - percentage));
+										style.PrimaryColour.InvertAlpha();
+										style.SecondaryColour.InvertAlpha();
+										style.BackColour.InvertAlpha();
+										style.OutlineColour.InvertAlpha();
+									}
+									break;
+								}
+							case AssTagZRotation test: style.Rotation = test.Angle; break;
+							case AssTagFontName test: style.Fontname = test.Name; break;
+							case AssTagFontXScale test: style.ScaleX = test.Scale; break;
+							case AssTagFontSize test: style.Fontsize = test.Size; break;
+							case AssTagFontEncoding test: style.Encoding = test.Encoding; break;
+							case AssTagBlurEdges test: style.BlurStrength = test.Times; break;
+							case AssTagBlurEdgesGauss test: style.BlurStrength = test.Weight; break;
+							case AssTagItalic test: style.Italic = test.Enabled; break;
+							case AssTagBold test: style.Bold = test.Enabled; break;
+							case AssTagStrikeout test: style.Strikeout = test.Enabled; break;
+							case AssTagUnderline test: style.Underline = test.Enabled; break;
+							case AssTagKaraoke test:
+								{
+									int centiseconds = (int)Math.Floor(test.Duration / 10);
+									switch (test.KaraokeType)
+									{
+										case 1: break;
+										case 2: break;
+										case 3: break;
+										case 4: break;
+									}
+									break;
+								}
+							case AssTagWrapStyle test: break;
+							case AssTagResetStyle test: break;
+							case AssTagAlpha test:
+								{
+									switch (test.Target)
+									{
+										case 1: style.PrimaryColour.A = test.Value; break;
+										case 2: style.SecondaryColour.A = test.Value; break;
+										case 3: style.OutlineColour.A = test.Value; break;
+										case 4: style.BackColour.A = test.Value; break;
+									}
+									break;
+								}
+							case AssTagColor test:
+								{
+									switch (test.Target)
+									{
+										case 1: style.PrimaryColour = new AssColor(style.PrimaryColour.A, test.Red, test.Green, test.Blue); break;
+										case 2: style.SecondaryColour = new AssColor(style.SecondaryColour.A, test.Red, test.Green, test.Blue); break;
+										case 3: style.OutlineColour = new AssColor(style.OutlineColour.A, test.Red, test.Green, test.Blue); break;
+										case 4: style.BackColour = new AssColor(style.BackColour.A, test.Red, test.Green, test.Blue); break;
+									}
+									break;
+								}
+							case AssTagAlignment test: style.Alignment = test.Alignment; break;
+							case AssTagBaselineOffset test: rotationZ = test.Y; break;
+							case AssTagDraw test: break;
+							case AssTagAnimation test: break;
+						}
+					}
+				}
+
+				textPaint.TextScaleX = style.ScaleX / 100;
+
+				var typeFaces = FontManager.Instance.GetFontFamily(style.Fontname);
+				Typeface typeface;
+				if (typeFaces.Count == 0)
+				{
+					typeface = Typeface.Default;
+					textPaint.FakeBoldText = style.Bold;
+					textPaint.TextSkewX = style.Italic ? -.25f : 0f;
+				}
+				else
+				{
+					if (style.Bold && style.Italic)
+					{
+						var bolditalicFont = typeFaces.FirstOrDefault(font => font.Style == TypefaceStyle.BoldItalic);
+						if (bolditalicFont != null) typeface = bolditalicFont;
+						else
+						{
+							var boldFont = typeFaces.FirstOrDefault(font => font.Style == TypefaceStyle.Bold);
+							if (boldFont != null)
+							{
+								typeface = boldFont;
+								textPaint.TextSkewX = -.25f;
+							}
+							else
+							{
+								var italicFont = typeFaces.FirstOrDefault(font => font.Style == TypefaceStyle.Italic);
+								if (italicFont != null)
+								{
+									typeface = italicFont;
+									textPaint.FakeBoldText = true;
+								}
+								else
+								{
+									typeface = typeFaces.First();
+									textPaint.TextSkewX = -.25f;
+									textPaint.FakeBoldText = true;
+								}
+							}
+						}
+					}
+					else if (style.Bold)
+					{
+						var boldFont = typeFaces.FirstOrDefault(font => font.Style == TypefaceStyle.Bold);
+						if (boldFont != null) typeface = boldFont;
+						else
+						{
+							typeface = typeFaces.First();
+							textPaint.FakeBoldText = style.Bold;
+						}
+					}
+					else if (style.Italic)
+					{
+						var italicFont = typeFaces.FirstOrDefault(font => font.Style == TypefaceStyle.Italic);
+						if (italicFont != null) typeface = italicFont;
+						else
+						{
+							typeface = typeFaces.First();
+							textPaint.TextSkewX = -.25f;
+						}
+					}
+					else typeface = typeFaces.First();
+				}
+
+				var textTag = tags?.FirstOrDefault(tag => tag is AssText) as AssText;
+				var text = textTag != null ? textTag.Text.Replace("\\N", "\n") : realitem.Text.Replace("\\N", "\n");
+				textPaint.TextSize = style.Fontsize;
+				textPaint.SetTypeface(typeface);
+				textPaint.UnderlineText = style.Underline;
+				textPaint.StrikeThruText = style.Strikeout;
+				textPaint.LetterSpacing = style.LetterSpacing ?? style.Spacing / style.Fontsize;
+				float lineSpacing = style.Fontsize * 0.25f;
+
+				StaticLayout staticLayout;
+				if ((int)Build.VERSION.SdkInt < 23)
+					staticLayout = new StaticLayout(new Java.Lang.String(text), 0, text.Length, textPaint, canvasWidth, Layout.Alignment.AlignNormal, 1f, lineSpacing, false, null, 0);
+				else
+				{
+					var builder = StaticLayout.Builder.Obtain(new Java.Lang.String(text), 0, text.Length, textPaint, canvasWidth);
+					builder.SetAlignment(Layout.Alignment.AlignNormal);
+					builder.SetLineSpacing(lineSpacing, 1f);
+					builder.SetEllipsize(null);
+					builder.SetBreakStrategy(BreakStrategy.Simple);
+					builder.SetIncludePad(false);
+					staticLayout = builder.Build();
+				}
+
+				float textSize = style.Fontsize;
+				var fontMetrics = textPaint.GetFontMetrics();
+				float topToAscent = fontMetrics.Ascent - fontMetrics.Top;
+
+				float textHeight = staticLayout.Height - topToAscent;
+				float textXPosition = 0;
+
+				float marginL = realitem.MarginL == 0 ? style.MarginL : realitem.MarginL;
+				float marginR = realitem.MarginR == 0 ? style.MarginR : realitem.MarginR;
+				float marginV = realitem.MarginV == 0 ? style.MarginV : realitem.MarginV;
+				float textYPosition = topToAscent;
+
+				switch (style.Alignment)
+				{
+					case 7:
+						textXPosition = marginL;
+						textYPosition = textYPosition + marginV;
+						textPaint.TextAlign = Paint.Align.Left;
+						break;
+					case 8:
+						textXPosition = canvasWidth / 2f + marginL - marginR;
+						textYPosition = textYPosition + marginV;
+						textPaint.TextAlign = Paint.Align.Center;
+						break;
+					case 9:
+						textXPosition = canvasWidth - marginR;
+						textYPosition = textYPosition + marginV;
+						textPaint.TextAlign = Paint.Align.Right;
+						break;
+					case 4:
+						textXPosition = marginL;
+						textYPosition = (canvasHeight / 2f) - (textHeight / 2f);
+						textPaint.TextAlign = Paint.Align.Left;
+						break;
+					case 6:
+						textXPosition = canvasWidth - marginR;
+						textYPosition = (canvasHeight / 2f) - (textHeight / 2f);
+						textPaint.TextAlign = Paint.Align.Right;
+						break;
+					case 1:
+						textXPosition = marginL;
+						textYPosition = canvasHeight - textYPosition - marginV - textHeight;
+						textPaint.TextAlign = Paint.Align.Left;
+						break;
+					case 2:
+						textXPosition = canvasWidth / 2f + marginL - marginR;
+						textYPosition = canvasHeight - textYPosition - marginV - textHeight;
+						textPaint.TextAlign = Paint.Align.Center;
+						break;
+					case 3:
+						textXPosition = canvasWidth - marginR;
+						textYPosition = canvasHeight - textYPosition - marginV - textHeight;
+						textPaint.TextAlign = Paint.Align.Right;
+						break;
+					default:
+						textXPosition = canvasWidth / 2f;
+						textYPosition = canvasHeight / 2f;
+						textPaint.TextAlign = Paint.Align.Center;
+						textYPosition = (canvasHeight / 2f) - (textHeight / 2f);
+						break;
+				}
+
+				if (position != null)
+				{
+					textXPosition = position.Value.Item1;
+					textYPosition = position.Value.Item2;
+				}
+
+				if (rotationZ != null)
+					textYPosition += rotationZ.Value;
+
+				if (style.Rotation != 0)
+				{
+					if (style.Pivot != null) canvas.Rotate(style.Rotation, style.Pivot.Value.Item1, style.Pivot.Value.Item2);
+					else canvas.Rotate(style.Rotation, textXPosition, textYPosition);
+				}
+
+				textPaint.SetStyle(Paint.Style.Stroke);
+				textPaint.Color = style.OutlineColour.ToAndroidColor();
+				textPaint.StrokeWidth = style.Outline;
+
+				if (style.OpaqueBox)
+				{
+					var backPaint = new Paint { AntiAlias = true, Color = style.BackColour.ToAndroidColor() };
+					canvas.Translate(0, textYPosition - topToAscent);
+					int lineCount = staticLayout.LineCount;
+					float lineHeight = textHeight / lineCount;
+					for (int i = 0; i < lineCount; i++)
+					{
+						float lineWidth = staticLayout.GetLineWidth(i);
+						float halfLineWidthLeft;
+						float halfLineWidthRight;
+						switch (style.Alignment % 3)
+						{
+							case 0: //right alignment
+								halfLineWidthLeft = lineWidth;
+								halfLineWidthRight = 0;
+								break;
+							case 1: //left alignment
+								halfLineWidthLeft = 0;
+								halfLineWidthRight = lineWidth;
+								break;
+							case 2: //center alignment
+							default:
+								halfLineWidthLeft = lineWidth / 2;
+								halfLineWidthRight = lineWidth / 2;
+								break;
+						}
+						canvas.DrawRect(textXPosition - halfLineWidthLeft, lineHeight * i, textXPosition + halfLineWidthRight, lineHeight * (i + 1), backPaint);
+					}
+					canvas.Translate(0, -textYPosition + topToAscent);
+				}
+				else if (style.Shadow != 0)
+					textPaint.SetShadowLayer(style.Shadow, style.ShadowX ?? style.Shadow, style.ShadowY ?? style.Shadow, style.BackColour.ToAndroidColor());
+
+				canvas.Translate(textXPosition, textYPosition);
+
+				if (style.Outline != 0 && style.BlurStrength != null)
+				{
+					textPaint.SetMaskFilter(new BlurMaskFilter(style.BlurStrength.Value, BlurMaskFilter.Blur.Normal));
+					staticLayout.Draw(canvas);
+					textPaint.SetMaskFilter(null);
+				}
+				else staticLayout.Draw(canvas);
+
+				textPaint.SetStyle(Paint.Style.Fill);
+				textPaint.ClearShadowLayer();
+				textPaint.Color = style.PrimaryColour.ToAndroidColor();
+
+				if (style.Outline == 0 && style.BlurStrength != null)
+					textPaint.SetMaskFilter(new BlurMaskFilter(style.BlurStrength.Value, BlurMaskFilter.Blur.Normal));
+
+				staticLayout.Draw(canvas);
+				canvas.Translate(-textXPosition, -textYPosition);
+
+				if (style.Rotation != 0)
+				{
+					if (style.Pivot != null) canvas.Rotate(-style.Rotation, style.Pivot.Value.Item1, style.Pivot.Value.Item2);
+					else canvas.Rotate(-style.Rotation, textXPosition, textYPosition);
+				}
+
+				if (elementsLimit != 0)
+				{
+					count++;
+					if (count == elementsLimit) break;
+				}
+			}
+			var ret = index;
+			if (index == 2) index = 0;
+			else index++;
+			return canvasBitmap[ret];
+		}
+	}
+}
