@@ -56,11 +56,29 @@ namespace CyvaRex.Subtitle.Tags
         public float Size { get; set; }
     }
 
+    public class AssTagClipRectangle : AssTag
+    {
+        public float X1 { get; set; }
+        public float Y1 { get; set; }
+        public float X2 { get; set; }
+        public float Y2 { get; set; }
+        public bool Inverse { get; set; }
+    }
+
     public class AssTagClipVector : AssTag
     {
         public int Scale { get; set; }
         public List<AssDrawCmd> Path { get; set; }
         public bool Inverse { get; set; }
+    }
+
+    public class AssTagColor : AssTag
+    {
+        public int Red { get; set; }
+        public int Green { get; set; }
+        public int Blue { get; set; }
+        public int Target { get; set; }
+        public bool Short { get; set; }
     }
 
     public class AssTagComment : AssTag
@@ -78,6 +96,17 @@ namespace CyvaRex.Subtitle.Tags
     {
         public float StartTime { get; set; }
         public float EndTime { get; set; }
+    }
+
+    public class AssTagFadeComplex : AssTag
+    {
+        public int Alpha1 { get; set; }
+        public int Alpha2 { get; set; }
+        public int Alpha3 { get; set; }
+        public float Time1 { get; set; }
+        public float Time2 { get; set; }
+        public float Time3 { get; set; }
+        public float Time4 { get; set; }
     }
 
     public class AssTagFontEncoding : AssTag
@@ -131,6 +160,92 @@ namespace CyvaRex.Subtitle.Tags
         public (float, float) EndPosition { get; set; }
         public float StartTime { get; set; }
         public float EndTime { get; set; }
+    }
+
+    public class AssTagPosition : AssTag
+    {
+        public (float, float) Position { get; set; }
+    }
+
+    public class AssTagResetStyle : AssTag
+    {
+        public string Style { get; set; }
+    }
+
+    public class AssTagRotationOrigin : AssTag
+    {
+        public (float, float) Position { get; set; }
+    }
+
+    public class AssTagShadow : AssTag
+    {
+        public float Size { get; set; }
+    }
+
+    public class AssTagStrikeout : AssTag
+    {
+        public bool Enabled { get; set; }
+    }
+
+    public class AssTagUnderline : AssTag
+    {
+        public bool Enabled { get; set; }
+    }
+
+    public class AssTagWrapStyle : AssTag
+    {
+        public int Style { get; set; }
+    }
+
+    public class AssTagXBorder : AssTag
+    {
+        public float Size { get; set; }
+    }
+
+    public class AssTagXRotation : AssTag
+    {
+        public float Angle { get; set; }
+    }
+
+    public class AssTagXShadow : AssTag
+    {
+        public float Size { get; set; }
+    }
+
+    public class AssTagXShear : AssTag
+    {
+        public float Value { get; set; }
+    }
+
+    public class AssTagYBorder : AssTag
+    {
+        public float Size { get; set; }
+    }
+
+    public class AssTagYRotation : AssTag
+    {
+        public float Angle { get; set; }
+    }
+
+    public class AssTagYShadow : AssTag
+    {
+        public float Size { get; set; }
+    }
+
+    public class AssTagYShear : AssTag
+    {
+        public float Value { get; set; }
+    }
+
+    public class AssTagZRotation : AssTag
+    {
+        public float Angle { get; set; }
+        public bool Short { get; set; }
+    }
+
+    public class AssText : AssItem
+    {
+        public string Text { get; set; }
     }
 
     public class AssDrawPoint
