@@ -12,7 +12,7 @@ namespace CyvaRex.Helpers
 {
     public static class SubtitleHelper
     {
-        public static SubtitleFormat GetFormat(string extension)
+        public static SubtitleFormat GetFormat(this string extension)
         {
             try
             {
@@ -122,19 +122,19 @@ namespace CyvaRex.Helpers
             using (FileStream stream = File.OpenRead(path))
             {
                 var parser = GetParser(GetFormat(Path.GetExtension(path)));
-                var result = await parser.ParseStream(stream, Encoding.UTF8);
+                var result = await parser.ParseStream(stream, System.Text.Encoding.UTF8);
                 await Task.Delay(1000);
                 return result;
             }
         }
 
-        public static async Task WriteSubtitle(SubtitleData data, string path)
+        public static async Task WriteSubtitle(this SubtitleData data, string path)
         {
             var writer = GetWriter(GetFormat(Path.GetExtension(path)));
             await writer.Write(data, path);
         }
         
-        public static double FirstQuartile(double[] sourceNumbers)
+        public static double FirstQuartile(this double[] sourceNumbers)
         {
             if (sourceNumbers == null || sourceNumbers.Length == 0) return 0;
             Array.Sort(sourceNumbers);

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using Android.Views;
 using CyvaRex.Helpers;
-using Java.Security;
 
 namespace CyvaRex.FFMpeg.Core
 {
