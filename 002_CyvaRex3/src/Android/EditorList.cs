@@ -22,8 +22,6 @@ using CyvaRex.Subtitle.Renderer;
 using CyvaRex.Subtitle.Writer;
 using Compass.FilePicker;
 using Com.Google.Android.Exoplayer2;
-using Com.Google.Android.Exoplayer2.Extractor;
-using Com.Google.Android.Exoplayer2.Offline;
 using Com.Google.Android.Exoplayer2.Source;
 using Com.Google.Android.Exoplayer2.Trackselection;
 using Com.Google.Android.Exoplayer2.Upstream;
@@ -943,8 +941,8 @@ namespace CyvaRex
 
                     if (_lastItem != null)
                     {
-                        _lastItem.FindViewById<TextView>(Resource.Id.layerIndexTimecodeHybridText).SetTextColor(defaultTimecodeColor);
-                        _lastItem.FindViewById<TextView>(Resource.Id.durationOrEndTimeText).SetTextColor(defaultTimecodeColor);
+                        _lastItem.FindViewById<TextView>(Resource.Id.label_start).SetTextColor(defaultTimecodeColor);
+                        _lastItem.FindViewById<TextView>(Resource.Id.label_end).SetTextColor(defaultTimecodeColor);
                     }
 
                     var item = _listView.GetChildAt(index - _listView.FirstVisiblePosition);
@@ -954,8 +952,8 @@ namespace CyvaRex
                         return;
                     }
 
-                    item.FindViewById<TextView>(Resource.Id.layerIndexTimecodeHybridText).SetTextColor(hexColor);
-                    item.FindViewById<TextView>(Resource.Id.durationOrEndTimeText).SetTextColor(hexColor);
+                    item.FindViewById<TextView>(Resource.Id.label_start).SetTextColor(hexColor);
+                    item.FindViewById<TextView>(Resource.Id.label_end).SetTextColor(hexColor);
 
                     _lastItem = item;
                 });

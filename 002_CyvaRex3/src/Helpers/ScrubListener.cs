@@ -6,7 +6,6 @@ using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.UI;
 using Plugin.CurrentActivity;
 using AndroidX.Core.Content;
-using Java.Util;
 using System.Diagnostics;
 
 namespace CyvaRex.Helpers

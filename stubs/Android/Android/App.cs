@@ -25,6 +25,7 @@ namespace Android.App
         internal Result ResultCode = Result.Canceled;
         internal Intent ResultData;
         internal Menu OptionsMenu;
+        internal int Generation;
 
         public Intent Intent { get; set; }
         public string Title { get; set; }
@@ -56,12 +57,16 @@ namespace Android.App
 
         public void SetContentView(int layoutResID) { ContentView = LayoutInflater.Inflate(layoutResID, null); }
 
+        public void SetContentView(View view) { ContentView = view; }
+
         public View FindViewById(int id) => ContentView?.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
 
         public void RunOnUiThread(Action action)
         {
+            // A killed process runs nothing more
+            if (Generation != Host.Generation) return;
             if (Host.OnMainThread) action();
             else Host.Post(action);
         }

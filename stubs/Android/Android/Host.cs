@@ -20,6 +20,8 @@ namespace StandIn
         internal static Thread MainThread;
         private static BlockingCollection<Action> queue = new BlockingCollection<Action>();
         private static int pendingOperations;
+        private static int baselineBusy;
+        internal static int Generation;
 
         internal static readonly List<Activity> Stack = new List<Activity>();
         public static Activity Top => Stack.LastOrDefault();
@@ -34,13 +36,28 @@ namespace StandIn
         {
             DeviceDir = Path.GetFullPath(dir ?? Environment.GetEnvironmentVariable("CYVAREX_DEVICE") ?? Path.Combine(Path.GetTempPath(), "cyvarex-device"));
             Directory.CreateDirectory(DeviceDir);
+            Restart();
+            OutsideIntents.Clear();
+            Plugin.InAppBilling.Store.Reset();
+            Android.Gms.Ads.InterstitialAd.Shown = 0;
+            Application.Context = new Application();
+        }
+
+        // A new process of the app on the same device: what ran before runs no more
+        private static void Restart()
+        {
             queue = new BlockingCollection<Action>();
+            Generation++;
+            pendingOperations = 0;
+            baselineBusy = Enumerable.Range(0, 5).Min(i =>
+            {
+                Thread.Sleep(2);
+                return BusyThreads();
+            });
             Stack.Clear();
             Dialogs.Clear();
             OpenPopup = null;
             LastToast = null;
-            OutsideIntents.Clear();
-            Application.Context = new Application();
         }
 
         internal static void EnsureDevice()
@@ -52,6 +69,7 @@ namespace StandIn
         public static Activity Launch(Assembly app, string file = null)
         {
             EnsureDevice();
+            if (Stack.Count > 0) Restart();
             MainThread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(new MainContext());
             Type main = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -75,7 +93,9 @@ namespace StandIn
                 return;
             }
             var activity = (Activity)Activator.CreateInstance(intent.Type);
+            activity.Generation = Generation;
             activity.Intent = intent;
+            activity.Title = intent.Type.GetCustomAttribute<ActivityAttribute>()?.Label;
             activity.Caller = caller;
             activity.RequestCode = requestCode;
             Activity below = Top;
@@ -203,22 +223,24 @@ namespace StandIn
             int quiet = 0;
             while (watch.ElapsedMilliseconds < timeoutMs)
             {
-                if (queue.TryTake(out Action action, 10))
-                {
-                    Run(action);
-                    quiet = 0;
-                    continue;
-                }
-                ThreadPool.GetAvailableThreads(out int available, out _);
-                ThreadPool.GetMaxThreads(out int max, out _);
-                int busy = max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
-                if (busy <= 0 && pendingOperations <= 0 && ThreadPool.PendingWorkItemCount == 0 && queue.Count == 0)
+                while (queue.TryTake(out Action action)) Run(action);
+                // Timers that only post a short item now and then do not keep the app busy
+                if (BusyThreads() <= baselineBusy && pendingOperations <= 0 && ThreadPool.PendingWorkItemCount == 0 && queue.Count == 0)
                     quiet++;
                 else
                     quiet = 0;
                 if (quiet >= 5) return true;
+                if (queue.TryTake(out Action next, 5)) Run(next);
             }
             return false;
+        }
+
+        // Thread-pool threads at work; the app's background work shows as more than the baseline of a fresh device
+        private static int BusyThreads()
+        {
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            ThreadPool.GetMaxThreads(out int max, out _);
+            return max - available;
         }
 
         // Runs the main thread's queue for a while, as time passes on a phone
@@ -247,10 +269,23 @@ namespace StandIn
 
         private class MainContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => Host.Post(() => d(state));
+            private readonly int generation = Generation;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                if (generation == Generation) Host.Post(() => d(state));
+            }
+
             public override void Send(SendOrPostCallback d, object state) => d(state);
-            public override void OperationStarted() => Host.OperationStarted();
-            public override void OperationCompleted() => Host.OperationCompleted();
+            public override void OperationStarted()
+            {
+                if (generation == Generation) Host.OperationStarted();
+            }
+
+            public override void OperationCompleted()
+            {
+                if (generation == Generation) Host.OperationCompleted();
+            }
             public override SynchronizationContext CreateCopy() => this;
         }
     }

@@ -50,7 +50,7 @@ namespace Android.Views
 
         protected readonly List<View> children = new List<View>();
 
-        public virtual int ChildCount => children.Count;
+        public virtual int ChildCount => Children.Count;
 
         public virtual View GetChildAt(int index) => index >= 0 && index < ChildCount ? Children[index] : null;
 

@@ -18,7 +18,6 @@ using Settings = CyvaRex.Helpers.Settings;
 using AndroidX.AppCompat.App;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using MonoDroid.ColorPickers;
-using Compass.FilePicker.Dialog;
 
 namespace CyvaRex
 {

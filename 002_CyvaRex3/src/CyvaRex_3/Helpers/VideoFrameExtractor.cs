@@ -4,7 +4,6 @@ using Android.Graphics;
 using Android.Media;
 using Android.Net;
 using Android.Runtime;
-using Android.Renderscripts;
 using Java.IO;
 
 

@@ -1,0 +1,36 @@
+using System.IO;
+using Android.App;
+using Android.Content;
+using StandIn;
+using Xunit;
+
+namespace CyvaRex.Tests
+{
+    // What a user does on the phone, through the host's calls
+    public static class Phone
+    {
+        public static Activity Start(string file = null) => Host.Launch(typeof(MainActivity).Assembly, file);
+
+        public static string Screen => Host.Screen();
+
+        public static AlertDialog Dialog => Assert.IsAssignableFrom<AlertDialog>(Host.OpenDialog);
+
+        public static void Press(DialogButtonType button = DialogButtonType.Positive)
+        {
+            Dialog.GetButton((int)button).PerformClick();
+            Idle();
+        }
+
+        public static void Idle() => Assert.True(Host.RunUntilIdle(), "the app did not become idle");
+
+        // Past the first start's permission box and welcome box
+        public static Activity StartedBefore(string file = null)
+        {
+            Device.Fresh();
+            Start();
+            Press();
+            Press();
+            return file == null ? Host.Top : Start(file);
+        }
+    }
+}
