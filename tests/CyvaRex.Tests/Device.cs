@@ -25,6 +25,9 @@ namespace CyvaRex.Tests
             return path;
         }
 
+        // Read off the main thread, as the test thread carries the app's main-thread context
+        public static CyvaRex.Subtitle.SubtitleData Read(string path) => System.Threading.Tasks.Task.Run(() => CyvaRex.Helpers.SubtitleHelper.ParseSubtitle(path)).Result;
+
         public static void Ffmpeg(string args)
         {
             var process = Process.Start(new ProcessStartInfo("ffmpeg", "-nostdin -loglevel error -y " + args) { RedirectStandardError = true });

@@ -21,6 +21,17 @@ namespace CyvaRex.Tests
             Idle();
         }
 
+        public static void Menu(int itemId) => Host.SelectMenuItem(itemId);
+
+        // The user's choice in the file picker the app opened
+        public static void Pick(string path)
+        {
+            Assert.IsType<Compass.FilePicker.FilePickerActivity>(Host.Top).Choose(path);
+            Idle();
+        }
+
+        public static T Field<T>(int id) where T : Android.Views.View => Dialog.View.FindViewById<T>(id);
+
         public static void Idle() => Assert.True(Host.RunUntilIdle(), "the app did not become idle");
 
         // Past the first start's permission box and welcome box
