@@ -271,6 +271,8 @@ namespace CyvaRex
                     switch (q.Item.ItemId)
                     {
                         case Resource.Id.miCopyText:
+                            var clipboard = (ClipboardManager) GetSystemService(ClipboardService);
+                            clipboard.PrimaryClip = ClipData.NewPlainText("Subtitle Text", SubtitleData.Items[e.Position].Text);
                             break;
                         default:
                             return;
@@ -280,6 +282,12 @@ namespace CyvaRex
                 popup.MenuItemClick += onMenuItemClick;
 
                 popup.Show();
+            };
+
+            _listView.ItemClick += (sender, e) =>
+            {
+                SeekVideo(e.Position);
+                SubtitleItemDialog(e.Position);
             };
         }
 
@@ -381,7 +389,36 @@ namespace CyvaRex
 
             builder.SetView(view);
             builder.SetTitle("Edit Line");
-            builder.SetPositiveButton(GetString(Resource.String.dialogOk), delegate { });
+            builder.SetPositiveButton(GetString(Resource.String.dialogOk), delegate
+            {
+                try
+                {
+                    var start = new TimeSpan(0, int.Parse(startTimeHr.Text), int.Parse(startTimeMin.Text), int.Parse(startTimeSec.Text), int.Parse(startTimeMsec.Text) * 10);
+                    var end = new TimeSpan(0, int.Parse(endTimeHr.Text), int.Parse(endTimeMin.Text), int.Parse(endTimeSec.Text), int.Parse(endTimeMsec.Text) * 10);
+                    var layer = int.Parse(layerText.Text, System.Globalization.CultureInfo.InvariantCulture);
+                    var marginL = float.Parse(marginXText.Text, System.Globalization.CultureInfo.InvariantCulture);
+                    var marginR = float.Parse(marginYText.Text, System.Globalization.CultureInfo.InvariantCulture);
+                    var marginV = float.Parse(marginVText.Text, System.Globalization.CultureInfo.InvariantCulture);
+
+                    subtitleItem.StartTime = (int) start.TotalMilliseconds;
+                    subtitleItem.EndTime = (int) end.TotalMilliseconds;
+                    subtitleItem.StyleName = styleSpinner.SelectedItemPosition > 0 ? styleNames[styleSpinner.SelectedItemPosition] : string.Empty;
+                    subtitleItem.Name = nameText.Text;
+                    subtitleItem.Effect = effectText.Text;
+                    subtitleItem.Text = mainText.Text;
+                    subtitleItem.Layer = layer;
+                    subtitleItem.MarginL = marginL;
+                    subtitleItem.MarginR = marginR;
+                    subtitleItem.MarginV = marginV;
+                    subtitleItem.EventType = isComment.Checked ? EventType.Comment : EventType.Dialogue;
+
+                    Adapter.NotifyDataSetChanged();
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentOutOfRangeException)
+                {
+                    AndroidHelper.MessageBox(this, "Error", "A value is not a valid number. The line was not changed.");
+                }
+            });
 
             builder.SetNegativeButton(GetString(Resource.String.dialogCancel),
                 (s, e) => { ((AlertDialog) s).Dismiss(); });
@@ -434,7 +471,35 @@ namespace CyvaRex
             builder.SetView(view);
             builder.SetTitle("Edit Properties");
 
-            builder.SetPositiveButton(GetString(Resource.String.dialogOk), delegate { });
+            builder.SetPositiveButton(GetString(Resource.String.dialogOk), delegate
+            {
+                try
+                {
+                    var resX = string.IsNullOrWhiteSpace(playResX.Text) ? -1 : int.Parse(playResX.Text, System.Globalization.CultureInfo.InvariantCulture);
+                    var resY = string.IsNullOrWhiteSpace(playResY.Text) ? -1 : int.Parse(playResY.Text, System.Globalization.CultureInfo.InvariantCulture);
+
+                    SubtitleData.Properties.Title = titleText.Text;
+                    SubtitleData.Properties.Script = originalScriptText.Text;
+                    SubtitleData.Properties.Translation = translationText.Text;
+                    SubtitleData.Properties.Editing = editingText.Text;
+                    SubtitleData.Properties.Timing = timingText.Text;
+                    SubtitleData.Properties.SynchPoint = synchPointText.Text;
+                    SubtitleData.Properties.UpdatedBy = updatedByText.Text;
+                    SubtitleData.Properties.UpdateDetails = updateDetailsText.Text;
+                    SubtitleData.Properties.PlayResX = resX;
+                    SubtitleData.Properties.PlayResY = resY;
+                    if (yCbCrMatrix.SelectedItemPosition >= 0)
+                    {
+                        SubtitleData.Properties.YCbCrMatrix = matrix[yCbCrMatrix.SelectedItemPosition];
+                    }
+                    SubtitleData.Properties.WrapStyle = wrapStyle.SelectedItemPosition;
+                    SubtitleData.Properties.ScaledBorderAndShadow = scaleBorderAndShadow.Checked;
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                    AndroidHelper.MessageBox(this, "Error", "PlayResX and PlayResY must be whole numbers. The properties were not changed.");
+                }
+            });
 
             builder.SetNegativeButton(GetString(Resource.String.dialogCancel),
                 (s, e) => { ((AlertDialog) s).Dismiss(); });
@@ -447,6 +512,106 @@ namespace CyvaRex
             var inflater = new MenuInflater(this);
             inflater.Inflate(Resource.Menu.subtitle_editor_menu, menu);
             return base.OnCreateOptionsMenu(menu);
+        }
+
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            switch (item.ItemId)
+            {
+                case Resource.Id.menuSave:
+                    RunOnUiThread(async () => { await SaveFile(); });
+                    break;
+                case Resource.Id.menuSaveAs:
+                    CallSaveFileAs();
+                    break;
+                case Resource.Id.menuOpenVideo:
+                    CallFilePicker(new[] {".mp4", ".mkv", ".avi"}, 2);
+                    break;
+                case Resource.Id.menuStyles:
+                {
+                    var intent = new Intent(this, typeof(StylesEditor));
+                    intent.PutExtra("styles", BinarySerializer.SerializeAsBytes(SubtitleData.Styles));
+                    intent.PutExtra("isLicensed", IsLicensed);
+                    StartActivityForResult(intent, 53072);
+                    break;
+                }
+                case Resource.Id.menuAttachments:
+                {
+                    var intent = new Intent(this, typeof(AttachmentsEditor));
+                    intent.PutExtra("attachments", BinarySerializer.SerializeAsBytes(SubtitleData.Attachments));
+                    StartActivityForResult(intent, 55056);
+                    break;
+                }
+                case Resource.Id.menuImport:
+                    CallFilePicker(new[] {".ass", ".srt", ".vtt"}, 1000);
+                    break;
+                case Resource.Id.menuProperties:
+                    SubtitlePropertiesDialog();
+                    break;
+                case Resource.Id.enabledRendering:
+                    forceNotRenderSubtitle = !forceNotRenderSubtitle;
+                    break;
+                case Resource.Id.scrollThroughList:
+                    scrollThroughList = !scrollThroughList;
+                    break;
+                case Resource.Id.elementsLimit:
+                    NumberDialog("Events drawn per frame (0 is no limit)", elementsLimit, value => elementsLimit = value);
+                    break;
+                case Resource.Id.videoBoundsToggle:
+                    videoContainer.Visibility = videoContainer.Visibility == ViewStates.Gone ? ViewStates.Visible : ViewStates.Gone;
+                    break;
+                case Resource.Id.autosaveInterval:
+                    NumberDialog("Autosave interval in minutes (0 is off)", Settings.AutosaveInterval, value =>
+                    {
+                        Settings.AutosaveInterval = value;
+                        autosaveTimer.Stop();
+                        if (value != 0)
+                        {
+                            autosaveTimer.Interval = value * 60 * 1000;
+                            autosaveTimer.Start();
+                        }
+                    });
+                    break;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
+
+        private void CallFilePicker(string[] filter, int requestCode)
+        {
+            var intent = new Intent(this, typeof(FilePickerActivity));
+
+            intent.PutExtra("directory_name", "");
+            intent.PutExtra("initial_directory", Settings.FilePickerLocation);
+            intent.PutExtra("mode", 1);
+            intent.PutExtra("filter", filter.SerializeAsString());
+
+            StartActivityForResult(intent, requestCode);
+        }
+
+        private void NumberDialog(string message, int value, Action<int> onOk)
+        {
+            var builder = new AlertDialog.Builder(this);
+            var view = LayoutInflater.Inflate(Resource.Layout.promptText, null);
+            var editText = view.FindViewById<EditText>(Resource.Id.textPromptInput);
+            editText.Text = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+            builder.SetView(view);
+            builder.SetMessage(message);
+            builder.SetPositiveButton(GetString(Resource.String.dialogOk), delegate
+            {
+                if (int.TryParse(editText.Text, out var number) && number >= 0)
+                {
+                    onOk(number);
+                }
+                else
+                {
+                    AndroidHelper.MessageBox(this, "Error", "Value is not a valid number");
+                }
+            });
+            builder.SetNegativeButton(GetString(Resource.String.dialogCancel), (s, e) => { ((AlertDialog) s).Dismiss(); });
+
+            builder.Create().Show();
         }
 
         private void CallSaveFileAs()
@@ -874,6 +1039,8 @@ namespace CyvaRex
             var renderingSubMenu = menu.FindItem(Resource.Id.performanceSubMenu).SubMenu;
             renderingSubMenu.FindItem(Resource.Id.enabledRendering).SetChecked(!forceNotRenderSubtitle);
             renderingSubMenu.FindItem(Resource.Id.scrollThroughList).SetChecked(scrollThroughList);
+            renderingSubMenu.FindItem(Resource.Id.elementsLimit).SetTitle("Events per Frame: " + (elementsLimit == 0 ? "No Limit" : elementsLimit.ToString()));
+            menu.FindItem(Resource.Id.autosaveInterval).SetTitle("Autosave: " + (Settings.AutosaveInterval == 0 ? "Off" : "Every " + Settings.AutosaveInterval + " Minutes"));
 
             var optionsSubMenu = menu.FindItem(Resource.Id.displaySubMenu).SubMenu;
             var videoContainerToggleButton = optionsSubMenu.FindItem(Resource.Id.videoBoundsToggle);

@@ -157,7 +157,7 @@ namespace Android.App
             if (Title != null) yield return Title;
             if (Message != null) yield return Message;
             foreach (string text in View?.Shown().Select(Host.TextOf).Where(t => t != null) ?? Enumerable.Empty<string>()) yield return text;
-            foreach (var button in Buttons.OrderBy(b => b.Key)) yield return "[" + button.Value.text + "]";
+            foreach (var button in Buttons.OrderByDescending(b => b.Key)) yield return "[" + button.Value.text + "]";
         }
 
         public class Builder : AlertDialogBuilder<Builder, AlertDialog>
