@@ -1254,7 +1254,7 @@ namespace CyvaRex
             backOneFrameButton.Alpha = Resources.GetInteger(Resource.Integer.exo_media_button_opacity_percentage_disabled) / 100f;
             backOneFrameButton.Visibility = ViewStates.Visible;
 
-            backOneFrameButton.Click += (a, b) =>
+            if (!reloadFile) backOneFrameButton.Click += (a, b) =>
             {
                 if (exoPlayer != null)
                 {
@@ -1269,7 +1269,7 @@ namespace CyvaRex
             forwardOneFrame.Alpha = Resources.GetInteger(Resource.Integer.exo_media_button_opacity_percentage_disabled) / 100f;
             forwardOneFrame.Visibility = ViewStates.Visible;
 
-            forwardOneFrame.Click += (a, b) =>
+            if (!reloadFile) forwardOneFrame.Click += (a, b) =>
             {
                 if (exoPlayer != null)
                 {

@@ -225,22 +225,39 @@ namespace Com.Google.Android.Exoplayer2.UI
 
         public void RemoveListener(ITimeBarOnScrubListener listener) => listeners.Remove(listener);
 
-        // The user's finger: down at the first position, through the others, up at the last
+        // The user's finger: down at the first position, through the others, up at the last, a frame's time apart
         public void Scrub(params long[] positions)
         {
-            foreach (var listener in listeners.ToArray())
+            var all = listeners.ToArray();
+            foreach (var listener in all) listener.OnScrubStart(this, positions[0]);
+            foreach (long position in positions)
             {
-                listener.OnScrubStart(this, positions[0]);
-                foreach (long position in positions)
-                    listener.OnScrubMove(this, position);
-                listener.OnScrubStop(this, positions[positions.Length - 1], false);
+                System.Threading.Thread.Sleep(20);
+                foreach (var listener in all) listener.OnScrubMove(this, position);
             }
+            System.Threading.Thread.Sleep(20);
+            foreach (var listener in all) listener.OnScrubStop(this, positions[positions.Length - 1], false);
         }
     }
 
+    // The controls update their progress while the player plays, and hand it to the listener
     public class PlayerControlView : global::Android.Widget.FrameLayout
     {
+        private System.Threading.Timer timer;
+
         public PlayerControlView(Context context) : base(context) { }
+
+        public IPlayer Player { get; set; }
+
+        public void SetProgressUpdateListener(IProgressUpdateListener listener)
+        {
+            timer?.Dispose();
+            timer = listener == null ? null : new System.Threading.Timer(_ => StandIn.Host.Post(() =>
+            {
+                if (Player is SimpleExoPlayer player && player.IsPlaying)
+                    listener.OnProgressUpdate(player.CurrentPosition, player.Duration);
+            }), null, 200, 200);
+        }
 
         public interface IProgressUpdateListener
         {
