@@ -58,6 +58,11 @@ namespace CyvaRex.Tests
             player.SeekTo(12000);
             Host.RunFor(500);
             Assert.IsType<ColorDrawable>(editor.FindViewById<ImageView>(Resource.Id.exoSubtitleRenderer).Drawable);
+
+            Phone.Menu(Resource.Id.enabledRendering);
+            player.SeekTo(1000);
+            Host.RunFor(500);
+            Assert.IsType<ColorDrawable>(editor.FindViewById<ImageView>(Resource.Id.exoSubtitleRenderer).Drawable);
         }
 
         [Fact]
