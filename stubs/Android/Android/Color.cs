@@ -24,10 +24,7 @@ namespace Android.Graphics
 
         public static implicit operator int(Color color) => color.ToArgb();
 
-        public static Color Transparent => new Color(0, 0, 0, 0);
         public static Color Orange => new Color(255, 165, 0);
-        public static Color White => new Color(255, 255, 255);
-        public static Color Black => new Color(0, 0, 0);
 
         public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
     }

@@ -14,6 +14,5 @@ namespace StandIn
 
         public static string Package => (string)Root.Attribute("package");
         public static string VersionName => (string)Root.Attribute(AndroidNs + "versionName");
-        public static int VersionCode => int.Parse((string)Root.Attribute(AndroidNs + "versionCode") ?? "1");
     }
 }

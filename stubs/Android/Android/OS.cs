@@ -7,7 +7,6 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        M = 23,
         Q = 29
     }
 

@@ -94,11 +94,6 @@ namespace Android.Widget
         public LinearLayout(Context context) : base(context) { }
     }
 
-    public class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context) : base(context) { }
-    }
-
     public class ScrollView : ViewGroup
     {
         public ScrollView(Context context) : base(context) { }
@@ -362,7 +357,5 @@ namespace Android.Util
         private readonly Dictionary<int, bool> values = new Dictionary<int, bool>();
 
         public bool Get(int key) => values.TryGetValue(key, out bool value) && value;
-
-        public void Put(int key, bool value) => values[key] = value;
     }
 }
