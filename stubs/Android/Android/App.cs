@@ -81,8 +81,6 @@ namespace Android.App
             ResultData = data;
         }
 
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
-
         public void Finish() => Host.Finish(this);
 
         public Permission CheckSelfPermission(string permission) => Host.IsGranted(permission) ? Permission.Granted : Permission.Denied;

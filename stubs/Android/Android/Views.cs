@@ -124,7 +124,6 @@ namespace Android.Views
         int ItemId { get; }
         string TitleFormatted { get; }
         bool IsChecked { get; }
-        bool HasSubMenu { get; }
         ISubMenu SubMenu { get; }
         IMenuItem SetChecked(bool isChecked);
         IMenuItem SetTitle(string title);
@@ -132,8 +131,6 @@ namespace Android.Views
 
     public interface IMenu
     {
-        int Size();
-        IMenuItem GetItem(int index);
         IMenuItem FindItem(int id);
     }
 
@@ -145,8 +142,6 @@ namespace Android.Views
     {
         internal readonly List<MenuItem> Items = new List<MenuItem>();
 
-        public int Size() => Items.Count;
-        public IMenuItem GetItem(int index) => Items[index];
         public IMenuItem FindItem(int id) => Items.Select(i => i.ItemId == id ? i : i.SubMenu?.FindItem(id)).FirstOrDefault(i => i != null);
     }
 
@@ -155,9 +150,7 @@ namespace Android.Views
         public int ItemId { get; internal set; }
         public string TitleFormatted { get; internal set; }
         public bool IsChecked { get; internal set; }
-        public bool Checkable { get; internal set; }
         public ISubMenu SubMenu { get; internal set; }
-        public bool HasSubMenu => SubMenu != null;
 
         public IMenuItem SetChecked(bool isChecked)
         {
@@ -196,7 +189,6 @@ namespace Android.Views
                 {
                     ItemId = AppResources.IdOf((string)child.Attribute(AppResources.AndroidNs + "id")),
                     TitleFormatted = AppResources.Text((string)child.Attribute(AppResources.AndroidNs + "title")),
-                    Checkable = (string)child.Attribute(AppResources.AndroidNs + "checkable") == "true",
                     IsChecked = (string)child.Attribute(AppResources.AndroidNs + "checked") == "true"
                 };
                 XElement sub = child.Element("menu");

@@ -44,11 +44,5 @@ namespace Compass.FilePicker
             SetResult(Result.Ok, result);
             Finish();
         }
-
-        public void Cancel()
-        {
-            SetResult(Result.Canceled);
-            Finish();
-        }
     }
 }

@@ -137,7 +137,6 @@ namespace Java.Interop
         public JniArgumentValue(IntPtr value) { Value = (long)value; }
         public JniArgumentValue(int value) { Value = value; }
         public JniArgumentValue(long value) { Value = value; }
-        public JniArgumentValue(bool value) { Value = value ? 1 : 0; }
     }
 
     public class JniType
