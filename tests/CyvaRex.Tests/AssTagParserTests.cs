@@ -45,6 +45,8 @@ namespace CyvaRex.Tests
             Assert.Equal(" note", comment.Text);
             Assert.True(Assert.IsType<AssTagBold>(items[15]).Enabled);
             Assert.Equal("end", Assert.IsType<AssText>(items.Last()).Text);
+            // legacy \a: 5 to 7 are the top row, 9 to 11 the middle
+            Assert.Equal(new[] { 8, 5 }, AssTagParser.Parse(@"{\a6\a10}a").OfType<AssTagAlignment>().Select(a => a.Alignment));
         }
 
         [Fact]

@@ -38,6 +38,10 @@ namespace CyvaRex.Tests
             Assert.Equal(EventType.Comment, data.Items[1].EventType);
             Assert.Equal((5100, 3723450), (data.Items[2].StartTime, data.Items[2].EndTime));
             Assert.NotNull(data.Items[2].Tags);
+
+            // SSA v4: decimal colours, and no ScaleX or ScaleY column
+            var v4 = Assert.Single((await SubtitleHelper.ParseSubtitle(Device.File("v4.ass", "[V4 Styles]\nFormat: Name, PrimaryColour, TertiaryColour\nStyle: Old,16777215,65535\n"))).Styles);
+            Assert.Equal(("&H00FFFFFF", "&H0000FFFF", 100f, 100f), (v4.PrimaryColour.ToString(), v4.OutlineColour.ToString(), v4.ScaleX, v4.ScaleY));
         }
 
         [Fact]
@@ -65,9 +69,12 @@ namespace CyvaRex.Tests
         {
             string dir = Device.Fresh();
             var data = await SubtitleHelper.ParseSubtitle(Device.File("a.ass", Device.Ass));
-            data.Attachments.Add(new SubtitleAttachment { Filename = "font.ttf", Type = AttachmentType.Font, Data = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray() });
+            // 60 bytes a line: encoded lines that begin with ';' and '[', and one that is "[...]"
+            byte[] font = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+            (font[0], font[60], font[120], font[179]) = (104, 232, 232, 60);
+            data.Attachments.Add(new SubtitleAttachment { Filename = "font.ttf", Type = AttachmentType.Font, Data = font });
             data.Attachments.Add(new SubtitleAttachment { Filename = "logo.png", Type = AttachmentType.Graphic, Data = new byte[] { 1, 2, 3, 4 } });
-            string path = Path.Combine(dir, "out" + extension);
+            string path = Path.Combine(dir, "out put" + extension);
 
             await data.WriteSubtitle(path);
             var back = await SubtitleHelper.ParseSubtitle(path);

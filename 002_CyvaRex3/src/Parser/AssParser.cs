@@ -11,6 +11,8 @@ namespace CyvaRex.Subtitle.Parser
 {
     public class AssParser : ISubtitlesParser
     {
+        private static readonly string[] Sections = { "[script info]", "[v4+ styles]", "[v4 styles]", "[events]", "[fonts]", "[graphics]" };
+
         public async Task<SubtitleData> ParseStream(Stream stream, System.Text.Encoding encoding)
         {
             string content;
@@ -40,13 +42,15 @@ namespace CyvaRex.Subtitle.Parser
             foreach (string rawLine in content.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n'))
             {
                 string line = rawLine.TrimStart('\uFEFF').Trim();
-                if (line.StartsWith("[") && line.EndsWith("]"))
+                // uuencoded attachment lines may begin with ';' or '[', so only known headers end them
+                bool attachments = section == "[fonts]" || section == "[graphics]";
+                if (line.StartsWith("[") && line.EndsWith("]") && (!attachments || Sections.Contains(line.ToLowerInvariant())))
                 {
                     EndAttachment();
                     section = line.ToLowerInvariant();
                     continue;
                 }
-                if (line.Length == 0 || line.StartsWith(";"))
+                if (line.Length == 0 || (!attachments && line.StartsWith(";")))
                 {
                     continue;
                 }
@@ -120,7 +124,7 @@ namespace CyvaRex.Subtitle.Parser
 
         private static SubtitleStyle ReadStyle(string[] format, string[] values)
         {
-            SubtitleStyle style = new SubtitleStyle();
+            SubtitleStyle style = new SubtitleStyle { ScaleX = 100, ScaleY = 100 };
             for (int i = 0; i < format.Length && i < values.Length; i++)
             {
                 string value = values[i].Trim();
@@ -189,11 +193,13 @@ namespace CyvaRex.Subtitle.Parser
             return ((parts[0] * 60 + parts[1]) * 60 + parts[2]) * 1000 + (parts.Length > 3 ? parts[3] * 10 : 0);
         }
 
-        // &HAABBGGRR (or &HBBGGRR)
+        // &HAABBGGRR (or &HBBGGRR), or a decimal number in SSA v4
         private static AssColor Color(string value)
         {
             string hex = value.Trim('&').TrimStart('H', 'h').TrimEnd('&');
-            uint color = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            uint color = value.StartsWith("&H", StringComparison.OrdinalIgnoreCase)
+                ? uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture)
+                : (uint)long.Parse(value, CultureInfo.InvariantCulture);
             return new AssColor((int)(color >> 24) & 0xFF, (int)color & 0xFF, (int)(color >> 8) & 0xFF, (int)(color >> 16) & 0xFF);
         }
     }

@@ -13,7 +13,7 @@ namespace CyvaRex.Subtitle.Writer
             AssWriter assWriter = new AssWriter();
             string tempPath = Path.Combine(AndroidHelper.DataDir, Path.GetFileNameWithoutExtension(path) + ".vtt");
             await assWriter.Write(data, tempPath);
-            await Library.Run($"-y -i {tempPath} {path}", null);
+            await Library.Run($"-y -i \"{tempPath}\" \"{path}\"", null);
             await Task.Delay(500);
         }
     }

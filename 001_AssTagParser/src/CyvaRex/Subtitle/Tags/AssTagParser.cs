@@ -184,11 +184,11 @@ namespace CyvaRex.Subtitle.Tags
                         break;
 
                     case 5: case 6: case 7:
-                        a--;
+                        a += 2;
                         break;
 
                     case 9: case 10: case 11:
-                        a -= 2;
+                        a -= 5;
                         break;
 
                     default:
