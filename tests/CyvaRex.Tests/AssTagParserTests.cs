@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using CyvaRex.Subtitle.Tags;
 using Xunit;
@@ -47,6 +48,22 @@ namespace CyvaRex.Tests
             Assert.Equal("end", Assert.IsType<AssText>(items.Last()).Text);
             // legacy \a: 5 to 7 are the top row, 9 to 11 the middle
             Assert.Equal(new[] { 8, 5 }, AssTagParser.Parse(@"{\a6\a10}a").OfType<AssTagAlignment>().Select(a => a.Alignment));
+            // \i, \u, \s and \frz with no argument are resets, not errors
+            Assert.Equal(new[] { typeof(AssTagItalic), typeof(AssTagUnderline), typeof(AssTagStrikeout), typeof(AssTagZRotation) },
+                AssTagParser.Parse(@"{\i\u\s\frz}a").OfType<AssTag>().Select(t => t.GetType()));
+            // decimals read the same where the phone's locale writes a decimal comma
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var decimals = AssTagParser.Parse(@"{\bord1.5\pos(10.5,2)}a");
+                Assert.Equal(1.5f, Assert.IsType<AssTagBorder>(decimals[1]).Size);
+                Assert.Equal((10.5f, 2f), Assert.IsType<AssTagPosition>(decimals[2]).Position);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

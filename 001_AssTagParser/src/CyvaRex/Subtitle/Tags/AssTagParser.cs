@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Text;
@@ -90,7 +91,7 @@ namespace CyvaRex.Subtitle.Tags
             string b = SingleArg(ctx, tag);
             if(String.IsNullOrEmpty(b))
                 return new List<int>();
-            else if(Single.TryParse(b, out Single n))
+            else if(Single.TryParse(b, CultureInfo.InvariantCulture, out Single n))
                 return new List<int>() { (int) Math.Floor(n) };
             else
                 throw new BagAssTagArgumentException();
@@ -109,7 +110,7 @@ namespace CyvaRex.Subtitle.Tags
             string b = SingleArg(ctx, tag);
             if(String.IsNullOrEmpty(b))
                 return new List<Single>();
-            else if(Single.TryParse(b, out Single n))
+            else if(Single.TryParse(b, CultureInfo.InvariantCulture, out Single n))
                 return new List<Single>() { n };
             else
                 throw new BagAssTagArgumentException();
@@ -126,7 +127,7 @@ namespace CyvaRex.Subtitle.Tags
         static (Single, Single) PosArgs(ParseContext ctx, string tag)
         {
             var i = ComplexArg(ctx, tag, new int[] { 2 });
-            return (Single.Parse(i[0].Item1), Single.Parse(i[1].Item1));
+            return (Single.Parse(i[0].Item1, CultureInfo.InvariantCulture), Single.Parse(i[1].Item1, CultureInfo.InvariantCulture));
         }
 
         static (Single, Single) FadeSimpleArgs(ParseContext ctx, string tag)
@@ -134,7 +135,7 @@ namespace CyvaRex.Subtitle.Tags
             var i = ComplexArg(ctx, tag, new int[] { 2 });
             try 
             {
-                Single[] ff = i.Select(tuple => Single.Parse(tuple.Item1)).ToArray();
+                Single[] ff = i.Select(tuple => Single.Parse(tuple.Item1, CultureInfo.InvariantCulture)).ToArray();
                 if(ff.Any(f => f < 0)) 
                     throw new BagAssTagArgumentException();
                 return (ff[0], ff[1]);
@@ -153,7 +154,7 @@ namespace CyvaRex.Subtitle.Tags
                 int[] ii = i.GetRange(0, 3).Select(tuple => int.Parse(tuple.Item1)).ToArray();
                 if(ii.Any(l => l < 0)) 
                     throw new BagAssTagArgumentException();
-                Single[] ff = i.GetRange(3, 4).Select(tuple => Single.Parse(tuple.Item1)).ToArray();
+                Single[] ff = i.GetRange(3, 4).Select(tuple => Single.Parse(tuple.Item1, CultureInfo.InvariantCulture)).ToArray();
                 if(ff.Any(f => f < 0)) 
                     throw new BagAssTagArgumentException();
                 return (ii[0], ii[1], ii[2], ff[0], ff[1], ff[2], ff[3]);
@@ -335,7 +336,7 @@ namespace CyvaRex.Subtitle.Tags
             float[] nums;
             try 
             {
-                nums = args.Select(tuple => Single.Parse(tuple.Item1)).ToArray();
+                nums = args.Select(tuple => Single.Parse(tuple.Item1, CultureInfo.InvariantCulture)).ToArray();
             }
             catch 
             {
@@ -387,14 +388,14 @@ namespace CyvaRex.Subtitle.Tags
             }
             if(acceleration != null) 
             {
-                if(!Single.TryParse((string) acceleration, out Single fff) || fff < 0)
+                if(!Single.TryParse((string) acceleration, CultureInfo.InvariantCulture, out Single fff) || fff < 0)
                     throw new BagAssTagArgumentException();
                 acceleration = fff;
             }
             if(startTime != null && endTime != null)
             {
-                bool success1 = Single.TryParse((string) startTime, out Single fStartTime);
-                bool success2 = Single.TryParse((string) endTime, out Single fEndTime);
+                bool success1 = Single.TryParse((string) startTime, CultureInfo.InvariantCulture, out Single fStartTime);
+                bool success2 = Single.TryParse((string) endTime, CultureInfo.InvariantCulture, out Single fEndTime);
                 if(!success1 || !success2 || fStartTime < 0 || fEndTime < 0)
                     throw new BagAssTagArgumentException();
                 startTime = fStartTime;
@@ -411,12 +412,12 @@ namespace CyvaRex.Subtitle.Tags
 
         static AssTagZRotation AssTagZArg(ParseContext ctx, string tag)
         {
-            return new AssTagZRotation() { Angle = FloatArg(ctx, tag)[0], Short = false };
+            return new AssTagZRotation() { Angle = FloatArg(ctx, tag).FirstOrDefault(), Short = false };
         }
 
         static AssTagZRotation AssTagZArgAlt(ParseContext ctx, string tag)
         {
-            return new AssTagZRotation() { Angle = FloatArg(ctx, tag)[0], Short = true };
+            return new AssTagZRotation() { Angle = FloatArg(ctx, tag).FirstOrDefault(), Short = true };
         }
         
         static readonly string[] parsingTags = new string[]
@@ -517,7 +518,7 @@ namespace CyvaRex.Subtitle.Tags
                         return new AssTagClipVector() { Scale = int.Parse(args[0].Item1), Path = DrawParser.ParseDrawCommands(args[1].Item1), Inverse = inverse };
                     }
                     else if(argc == 4) {
-                        Single[] nums = args.Select(arg => Single.Parse(arg.Item1)).ToArray();
+                        Single[] nums = args.Select(arg => Single.Parse(arg.Item1, CultureInfo.InvariantCulture)).ToArray();
                         return new AssTagClipRectangle() { X1 = nums[0], Y1 = nums[1], X2 = nums[2], Y2 = nums[3] , Inverse = inverse };
                     }
                     throw new BagAssTagArgumentException();
@@ -540,9 +541,9 @@ namespace CyvaRex.Subtitle.Tags
                     case @"\shad":      ret = new AssTagShadow() { Size = PositiveFloatArg(ctx, t)[0] }; break;
                     case @"\xshad":     ret = new AssTagXShadow() { Size = PositiveFloatArg(ctx, t)[0] }; break;
                     case @"\yshad":     ret = new AssTagYShadow() { Size = PositiveFloatArg(ctx, t)[0] }; break;
-                    case @"\fsp":       ret = new AssTagLetterSpacing() { Spacing = FloatArg(ctx, t)[0] }; break;
-                    case @"\fax":       ret = new AssTagXShear() { Value = FloatArg(ctx, t)[0] }; break;
-                    case @"\fay":       ret = new AssTagYShear() { Value = FloatArg(ctx, t)[0] }; break;
+                    case @"\fsp":       ret = new AssTagLetterSpacing() { Spacing = FloatArg(ctx, t).FirstOrDefault() }; break;
+                    case @"\fax":       ret = new AssTagXShear() { Value = FloatArg(ctx, t).FirstOrDefault() }; break;
+                    case @"\fay":       ret = new AssTagYShear() { Value = FloatArg(ctx, t).FirstOrDefault() }; break;
 
                     case @"\pos":
                         var pos = PosArgs(ctx, t);
@@ -569,8 +570,8 @@ namespace CyvaRex.Subtitle.Tags
                         ret = new AssTagFade() { StartTime = f.Item1, EndTime = f.Item2 };
                         break;
                     
-                    case @"\frx":       ret = new AssTagXRotation() { Angle = FloatArg(ctx, t)[0] }; break;
-                    case @"\fry":       ret = new AssTagYRotation() { Angle = FloatArg(ctx, t)[0] }; break;
+                    case @"\frx":       ret = new AssTagXRotation() { Angle = FloatArg(ctx, t).FirstOrDefault() }; break;
+                    case @"\fry":       ret = new AssTagYRotation() { Angle = FloatArg(ctx, t).FirstOrDefault() }; break;
                     case @"\frz":       ret = AssTagZArg(ctx, t); break;
                     case @"\fr":        ret = AssTagZArgAlt(ctx, t); break;
 
@@ -582,9 +583,9 @@ namespace CyvaRex.Subtitle.Tags
 
                     case @"\blur":      ret = new AssTagBlurEdgesGauss() { Weight = PositiveFloatArg(ctx, t)[0] }; break;
                     case @"\be":        ret = new AssTagBlurEdges() { Times = PositiveIntArg(ctx, t)[0] }; break;
-                    case @"\i":         ret = new AssTagItalic() { Enabled = BoolArg(ctx, t)[0] }; break;
-                    case @"\u":         ret = new AssTagUnderline() { Enabled = BoolArg(ctx, t)[0] }; break;
-                    case @"\s":         ret = new AssTagStrikeout() { Enabled = BoolArg(ctx, t)[0] }; break;
+                    case @"\i":         ret = new AssTagItalic() { Enabled = BoolArg(ctx, t).FirstOrDefault() }; break;
+                    case @"\u":         ret = new AssTagUnderline() { Enabled = BoolArg(ctx, t).FirstOrDefault() }; break;
+                    case @"\s":         ret = new AssTagStrikeout() { Enabled = BoolArg(ctx, t).FirstOrDefault() }; break;
                     case @"\b":
                         var b = BoldArg(ctx, t);
                         ret = new AssTagBold() { Enabled = b.Item1, Weight = (int)Math.Floor(b.Item2) };
@@ -618,7 +619,7 @@ namespace CyvaRex.Subtitle.Tags
                         ret = new AssTagAlignment() { Alignment = al2.Item1, Legacy = al2.Item2 };
                         break;
                     case @"\pbo":
-                        ret = new AssTagBaselineOffset() { Y = FloatArg(ctx, t)[0] };
+                        ret = new AssTagBaselineOffset() { Y = FloatArg(ctx, t).FirstOrDefault() };
                         break;
 
                     case @"\p":         ret = new AssTagDraw() { Scale = PositiveIntArg(ctx, t)[0] }; break;
