@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using CyvaRex.Subtitle.Tags;
 using Xunit;
@@ -52,18 +51,12 @@ namespace CyvaRex.Tests
             Assert.Equal(new[] { typeof(AssTagItalic), typeof(AssTagUnderline), typeof(AssTagStrikeout), typeof(AssTagZRotation) },
                 AssTagParser.Parse(@"{\i\u\s\frz}a").OfType<AssTag>().Select(t => t.GetType()));
             // decimals read the same where the phone's locale writes a decimal comma
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
+            Device.InLocale("de-DE", () =>
             {
                 var decimals = AssTagParser.Parse(@"{\bord1.5\pos(10.5,2)}a");
                 Assert.Equal(1.5f, Assert.IsType<AssTagBorder>(decimals[1]).Size);
                 Assert.Equal((10.5f, 2f), Assert.IsType<AssTagPosition>(decimals[2]).Position);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

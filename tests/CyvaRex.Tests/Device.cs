@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using StandIn;
 using Xunit;
@@ -27,6 +28,21 @@ namespace CyvaRex.Tests
 
         // Read off the main thread, as the test thread carries the app's main-thread context
         public static CyvaRex.Subtitle.SubtitleData Read(string path) => System.Threading.Tasks.Task.Run(() => CyvaRex.Helpers.SubtitleHelper.ParseSubtitle(path)).Result;
+
+        // Steps as a phone whose locale is another one does them
+        public static void InLocale(string name, Action steps)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
 
         public static void Ffmpeg(string args)
         {

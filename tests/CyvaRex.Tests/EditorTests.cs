@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Android.Content;
 using Android.Widget;
@@ -35,6 +36,8 @@ namespace CyvaRex.Tests
             Open("many.srt", srt.ToString());
             Assert.Equal("Warning", Phone.Dialog.Title);
             Assert.Equal(100, Rows.ChildCount);
+            // the (n + 1) / 4 position between two numbers: a quarter of the way from the 1st to the 2nd
+            Assert.Equal(1.75, new double[] { 6, 5, 4, 3, 2, 1 }.FirstQuartile());
         }
 
         [Fact]
@@ -115,7 +118,14 @@ namespace CyvaRex.Tests
             Host.Top.OnBackPressed();
             Assert.Equal(new[] { "Are you sure you want to exit the Editor?", "[Save and Exit]", "[Exit without Saving]", "[Cancel]" }, Phone.Dialog.Texts());
             Phone.Press(DialogButtonType.Neutral);
-            Assert.IsType<EditorList>(Host.Top);
+            var editor = Assert.IsType<EditorList>(Host.Top);
+
+            // Exit without Saving: the editor's timers stop with it
+            Host.Top.OnBackPressed();
+            Phone.Press(DialogButtonType.Negative);
+            Assert.IsType<MainActivity>(Host.Top);
+            Assert.All(new[] { "videoRenderTimer", "autosaveTimer", "autosaveLastTimer" },
+                name => Assert.False(((System.Timers.Timer)typeof(EditorList).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor)).Enabled));
         }
 
         [Fact]

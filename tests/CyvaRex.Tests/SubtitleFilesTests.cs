@@ -109,6 +109,13 @@ namespace CyvaRex.Tests
             var data = await SubtitleHelper.ParseSubtitle(extracted);
             Assert.Equal(@"Hello, world\Nsecond line", data.Items.First(i => i.EventType == EventType.Dialogue).Text);
 
+            // a container that tells no duration ("Duration: N/A") still reports the progress
+            string live = Path.Combine(dir, "live.mkv");
+            Device.Ffmpeg($"-f lavfi -i color=c=black:s=64x48:d=6 -i \"{ass}\" -map 0 -map 1 -c:v mpeg4 -c:s ass -live 1 \"{live}\"");
+            int progress = -1;
+            Assert.NotNull(await SubtitleExtractor.ConvertFileAsync(live, onProgress: (current, total) => progress = current));
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => progress > 0, 5000));
+
             string plain = Path.Combine(dir, "plain.mkv");
             Device.Ffmpeg($"-f lavfi -i color=c=black:s=64x48:d=1 -c:v mpeg4 \"{plain}\"");
             Assert.Null(await SubtitleExtractor.ConvertFileAsync(plain));

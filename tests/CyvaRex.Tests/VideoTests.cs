@@ -123,14 +123,16 @@ namespace CyvaRex.Tests
             Assert.True(pixel.R > 200 && pixel.G < 40 && pixel.B < 40, pixel.ToString());
         }
 
-        private static Bitmap Draw(string text, int time)
+        private static SubtitleData Data(string text)
         {
             var data = new SubtitleData();
             data.Properties.PlayResX = 200;
             data.Properties.PlayResY = 100;
             data.Items.Add(new SubtitleItem { StartTime = 0, EndTime = 4000, Text = text });
-            return new AssFrameRenderer(new[] { 0 }, data).Render(0, time);
+            return data;
         }
+
+        private static Bitmap Draw(string text, int time) => new AssFrameRenderer(new[] { 0 }, Data(text)).Render(0, time);
 
         [Fact]
         public void DrawsPositionColourFadeAndMove()
@@ -144,10 +146,27 @@ namespace CyvaRex.Tests
             Assert.InRange(Alpha(500), 110, 145);
             Assert.Equal(255, Alpha(2000));
             Assert.InRange(Alpha(3750), 50, 80);
+            // no fade-in: shown whole from the line's first frame, the one a tap on the line seeks to
+            Assert.Equal(255, new Color(Draw(@"{\an5\pos(100,20)\fad(0,1000)\bord0\shad0\fs30}█", 0).GetPixel(100, 35)).A);
 
             var moved = Draw(@"{\an5\move(20,20,180,20)\bord0\shad0\fs30}█", 2000);
             Assert.Equal(255, new Color(moved.GetPixel(100, 35)).A);
             Assert.Equal(0, new Color(moved.GetPixel(25, 35)).A);
+            // past the move's end time the text stays at the end position
+            var ended = Draw(@"{\an5\move(20,20,180,20,0,1000)\bord0\shad0\fs30}█", 2000);
+            Assert.Equal(255, new Color(ended.GetPixel(180, 35)).A);
+        }
+
+        [Fact]
+        public void DrawsOnAFrameAsLargeAsTheNewPlayResolution()
+        {
+            // the frames are made, then a larger video is opened
+            var data = Data("█");
+            var renderer = new AssFrameRenderer(new[] { 0 }, data);
+            for (int i = 0; i < 3; i++) renderer.Render(0, 0);
+            (data.Properties.PlayResX, data.Properties.PlayResY) = (400, 300);
+            var frame = renderer.Render(0, 0);
+            Assert.Equal((400, 300), (frame.Width, frame.Height));
         }
 
         [Fact]

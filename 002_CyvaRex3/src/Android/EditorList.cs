@@ -58,6 +58,7 @@ namespace CyvaRex
         private FrameLayout videoContainer;
 
         private Space autosaveTimer;
+        private Space autosaveLastTimer;
         private bool isToPause;
 
         private DateTime lastSavedTime = DateTime.MinValue;
@@ -108,11 +109,11 @@ namespace CyvaRex
 
                 subtitleData = await SubtitleHelper.ParseSubtitle(_path);
 
-                progress.Hide();
+                progress.Dismiss();
             }
             catch (Exception ex)
             {
-                progress.Hide();
+                progress.Dismiss();
                 AndroidHelper.ErrorBox(this, ex, true);
                 return;
             }
@@ -215,12 +216,12 @@ namespace CyvaRex
                                 positionView.Text = AssWriter.GetTimecodeString((int) exoPlayer.CurrentPosition);
                             }
                         }
-                    });
 
-                    if (exoPlayer.IsPlaying && exoPlayer.PlaybackState == Player.StateReady)
-                    {
-                        UpdateSubtitleLine();
-                    }
+                        if (exoPlayer.IsPlaying && exoPlayer.PlaybackState == Player.StateReady)
+                        {
+                            UpdateSubtitleLine();
+                        }
+                    });
                 }
             };
             videoRenderTimer.Start();
@@ -243,7 +244,7 @@ namespace CyvaRex
                 autosaveTimer.Start();
             }
 
-            var autosaveLastTimer = new Space();
+            autosaveLastTimer = new Space();
             autosaveLastTimer.Interval = 10000d;
             autosaveLastTimer.Elapsed += (a, b) =>
             {
@@ -642,13 +643,13 @@ namespace CyvaRex
             {
                 await SubtitleHelper.WriteSubtitle(SubtitleData, selected);
 
-                progress.Hide();
+                progress.Dismiss();
 
                 Toast.MakeText(this, "Exported as " + selected, ToastLength.Short).Show();
             }
             catch (Exception ex)
             {
-                progress.Hide();
+                progress.Dismiss();
 
                 AndroidHelper.ErrorBox(this, ex);
             }
@@ -697,7 +698,7 @@ namespace CyvaRex
                     await SubtitleHelper.WriteSubtitle(SubtitleData, _path);
                     File.Copy(_path, System.IO.Path.Combine(AndroidHelper.ExtDataDir, "backup.ass"), true);
 
-                    progress.Hide();
+                    progress.Dismiss();
 
                     Toast.MakeText(this, "Saved!", ToastLength.Short).Show();
 
@@ -716,7 +717,7 @@ namespace CyvaRex
                 }
                 catch (Exception ex)
                 {
-                    progress.Hide();
+                    progress.Dismiss();
                     AndroidHelper.ErrorBox(this, ex);
                 }
             }
@@ -906,11 +907,11 @@ namespace CyvaRex
 
                                     subtitleData = await SubtitleHelper.ParseSubtitle(path);
 
-                                    progress.Hide();
+                                    progress.Dismiss();
                                 }
                                 catch (Exception ex)
                                 {
-                                    progress.Hide();
+                                    progress.Dismiss();
                                     AndroidHelper.ErrorBox(this, ex);
                                     return;
                                 }
@@ -986,6 +987,15 @@ namespace CyvaRex
             }
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+
+            videoRenderTimer?.Dispose();
+            autosaveTimer?.Dispose();
+            autosaveLastTimer?.Dispose();
+        }
+
         protected override void OnStop()
         {
             base.OnStop();
@@ -1051,10 +1061,11 @@ namespace CyvaRex
 
         private void UpdateSubtitleLine(bool forceUpdate = false, bool dontScroll = false)
         {
+            var currentPosition = (int)(exoPlayer?.CurrentPosition ?? -1);
             // ReSharper disable once AssignNullToNotNullAttribute
             Task.Run(() =>
             {
-                var indices = Adapter.CurrentLineIndices((int)(exoPlayer?.CurrentPosition ?? -1));
+                var indices = Adapter.CurrentLineIndices(currentPosition);
                 var index = indices[0];
 
                 var subtitleItem = index != -1 ? SubtitleData.Items[index] : null;
@@ -1134,7 +1145,7 @@ namespace CyvaRex
                 try
                 {
                     assRenderer.Indices = indices;
-                    var bitmap = assRenderer.Render(elementsLimit, (int) exoPlayer.CurrentPosition);
+                    var bitmap = assRenderer.Render(elementsLimit, currentPosition);
 
                     RunOnUiThread(() =>
                     {
@@ -1189,7 +1200,14 @@ namespace CyvaRex
 
                         if (format.ContainsKey(MediaFormat.KeyFrameRate))
                         {
-                            metadata.FrameRate = format.GetFloat(MediaFormat.KeyFrameRate);
+                            try
+                            {
+                                metadata.FrameRate = format.GetFloat(MediaFormat.KeyFrameRate);
+                            }
+                            catch
+                            {
+                                metadata.FrameRate = format.GetInteger(MediaFormat.KeyFrameRate);
+                            }
                         }
                     }
                 }
@@ -1198,6 +1216,8 @@ namespace CyvaRex
             {
                 // ignored
             }
+
+            extractor.Release();
 
             videoMetadata = metadata;
 

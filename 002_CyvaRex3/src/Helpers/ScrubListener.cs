@@ -61,7 +61,7 @@ namespace CyvaRex.Helpers
                 
                 if (!canceled)
                 {
-                    Seek(position);
+                    Seek(position, true);
                 }
             }
             catch (ObjectDisposedException)
@@ -70,13 +70,13 @@ namespace CyvaRex.Helpers
             }
         }
 
-        private void Seek(long position)
+        private void Seek(long position, bool final = false)
         {
             try
             {
                 if (player == null) return;
 
-                if (stopwatch.ElapsedMilliseconds - lastElapsed < 16) //max 60 times / sec
+                if (!final && stopwatch.ElapsedMilliseconds - lastElapsed < 16) //max 60 times / sec, but the last one always
                 {
                     return;
                 }

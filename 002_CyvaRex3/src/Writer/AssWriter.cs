@@ -1,5 +1,6 @@
 using CyvaRex.Subtitle;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 
@@ -53,7 +54,7 @@ namespace CyvaRex.Subtitle.Writer
                     for (int i = 0; i < data.Styles.Count; i++)
                     {
                         SubtitleStyle subtitleStyle = data.Styles[i];
-                        writer.WriteLine(string.Format("Style: {0},{1},{2},{3},{4},{5},{6},", new object[]
+                        writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "Style: {0},{1},{2},{3},{4},{5},{6},", new object[]
                         {
                         subtitleStyle.Name.Replace(",", "").Replace("\n", ""),
                         subtitleStyle.Fontname.Replace(",", "").Replace("\n", ""),
@@ -62,7 +63,7 @@ namespace CyvaRex.Subtitle.Writer
                         subtitleStyle.SecondaryColour,
                         subtitleStyle.OutlineColour,
                         subtitleStyle.BackColour
-                        }) + string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},", new object[]
+                        }) + string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},", new object[]
                         {
                         subtitleStyle.Bold ? -1 : 0,
                         subtitleStyle.Italic ? -1 : 0,
@@ -74,7 +75,7 @@ namespace CyvaRex.Subtitle.Writer
                         subtitleStyle.Rotation,
                         subtitleStyle.OpaqueBox ? 3 : 1,
                         subtitleStyle.Outline
-                        }) + string.Format("{0},{1},{2},{3},{4},{5}", new object[]
+                        }) + string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", new object[]
                         {
                         subtitleStyle.Shadow,
                         subtitleStyle.Alignment,
@@ -108,7 +109,7 @@ namespace CyvaRex.Subtitle.Writer
                         subtitleItem.Layer,
                         GetTimecodeString(subtitleItem.StartTime),
                         GetTimecodeString(subtitleItem.EndTime)
-                        }) + subtitleItem.StyleName.Replace(",", "").Replace("\n", "") + "," + subtitleItem.Name.Replace(",", "").Replace("\n", "") + "," + string.Format("{0},{1},{2},{3},", new object[]
+                        }) + subtitleItem.StyleName.Replace(",", "").Replace("\n", "") + "," + subtitleItem.Name.Replace(",", "").Replace("\n", "") + "," + string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},", new object[]
                         {
                         subtitleItem.MarginL,
                         subtitleItem.MarginR,

@@ -11,7 +11,7 @@ namespace CyvaRex.Subtitle.Writer
         public async Task Write(SubtitleData data, string path)
         {
             AssWriter assWriter = new AssWriter();
-            string tempPath = Path.Combine(AndroidHelper.DataDir, Path.GetFileNameWithoutExtension(path) + ".vtt");
+            string tempPath = Path.Combine(AndroidHelper.DataDir, Path.GetFileNameWithoutExtension(path) + ".ass");
             await assWriter.Write(data, tempPath);
             await Library.Run($"-y -i \"{tempPath}\" \"{path}\"", null);
             await Task.Delay(500);

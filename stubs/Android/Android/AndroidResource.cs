@@ -9,6 +9,7 @@ namespace Android
     {
         public static class Layout
         {
+            public const int SimpleListItem1 = 0x01090003;
             public const int SimpleListItem2 = 0x01090004;
             public const int SimpleSpinnerDropDownItem = 0x01090009;
 
@@ -21,6 +22,7 @@ namespace Android
                         twoLines.AddView(new TextView(context) { Id = Id.Text1 });
                         twoLines.AddView(new TextView(context) { Id = Id.Text2 });
                         return twoLines;
+                    case SimpleListItem1:
                     case SimpleSpinnerDropDownItem:
                         return new TextView(context) { Id = Id.Text1 };
                 }

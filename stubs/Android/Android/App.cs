@@ -110,13 +110,13 @@ namespace Android.App
 
         public void Show()
         {
+            if (Disposed) throw new ObjectDisposedException(GetType().FullName);
             if (!IsShowing) Host.Dialogs.Add(this);
         }
 
-        public void Hide() => Host.Dialogs.Remove(this);
-
         public void Dismiss()
         {
+            if (Disposed) throw new ObjectDisposedException(GetType().FullName);
             if (Host.Dialogs.Remove(this)) DismissEvent?.Invoke(this, EventArgs.Empty);
         }
 

@@ -9,16 +9,23 @@ namespace Android.Graphics
     {
         internal SKBitmap Sk;
 
-        internal Bitmap(SKBitmap bitmap) { Sk = bitmap; }
+        internal Bitmap(SKBitmap bitmap)
+        {
+            Sk = bitmap;
+            AllocationByteCount = bitmap.ByteCount;
+        }
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul));
 
         public int Width => Sk.Width;
         public int Height => Sk.Height;
         public bool IsRecycled => Sk == null;
+        public int AllocationByteCount { get; }
 
         public void Reconfigure(int width, int height, Config config)
         {
+            // As on a phone, the new size has to fit in the memory the bitmap was made with
+            if (width * height * 4 > AllocationByteCount) throw new Java.Lang.Throwable("Bitmap not large enough to support new configuration");
             Sk.Dispose();
             Sk = new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul);
         }

@@ -16,7 +16,10 @@ namespace Java.Lang
 
         public IntPtr Handle { get; protected set; }
 
-        public virtual void Dispose() { }
+        // A disposed peer: the bound calls made on it throw, as they do in Xamarin
+        internal bool Disposed;
+
+        public virtual void Dispose() { Disposed = true; }
     }
 
     public class Throwable : System.Exception

@@ -59,6 +59,8 @@ namespace Android.Media
 
         public MediaFormat GetTrackFormat(int index) => tracks[index];
 
+        public void Release() => tracks.Clear();
+
         public void SetDataSource(string path)
         {
             tracks.Clear();

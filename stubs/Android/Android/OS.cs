@@ -13,7 +13,9 @@ namespace Android.OS
     public static class Build
     {
         // The ABI of this machine, as the app names its ffmpeg assets
-        public static IList<string> Supported32BitAbis => new[]
+        public static IList<string> Supported32BitAbis => SupportedAbis;
+
+        public static IList<string> SupportedAbis => new[]
         {
             RuntimeInformation.OSArchitecture switch
             {

@@ -157,7 +157,9 @@ namespace Android.Widget
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             View view = convertView ?? new LayoutInflater(context).Inflate(resource, null);
-            view.FindViewById<TextView>(Android.Resource.Id.Text1).Text = items[position]?.ToString();
+            // As on a phone, the row layout is the text view itself
+            var text = view as TextView ?? throw new Java.Lang.Throwable("ArrayAdapter requires the resource ID to be a TextView");
+            text.Text = items[position]?.ToString();
             return view;
         }
     }

@@ -29,7 +29,7 @@ namespace Compass.FilePicker
             var entries = Directory.Exists(InitialDirectory)
                 ? Directory.GetFileSystemEntries(InitialDirectory).Where(p => Directory.Exists(p) || Filter == null || Filter.Contains(Path.GetExtension(p))).OrderBy(p => p).Select(Path.GetFileName).ToArray()
                 : new string[0];
-            var list = new ListView(this) { Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem2, entries) };
+            var list = new ListView(this) { Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, entries) };
             var content = new LinearLayout(this);
             content.AddView(new TextView(this) { Text = InitialDirectory });
             content.AddView(list);

@@ -49,7 +49,10 @@ namespace CyvaRex.Subtitle.Renderer
 			{
 				canvasWidth = SubtitleData.Properties.PlayResX;
 				canvasHeight = SubtitleData.Properties.PlayResY;
-				canvasBitmap[index].Reconfigure(canvasWidth, canvasHeight, Bitmap.Config.Argb8888);
+				if (canvasWidth * canvasHeight * 4 > canvasBitmap[index].AllocationByteCount)
+					canvasBitmap[index] = Bitmap.CreateBitmap(canvasWidth, canvasHeight, Bitmap.Config.Argb8888);
+				else
+					canvasBitmap[index].Reconfigure(canvasWidth, canvasHeight, Bitmap.Config.Argb8888);
 			}
 
 			canvasBitmap[index].EraseColor(0);
@@ -105,7 +108,7 @@ namespace CyvaRex.Subtitle.Renderer
 									if (totalTime < 0) break;
 									float currentDuration = currentTime - start;
 									if (currentDuration < 0) continue;
-									float percentage = currentDuration / totalTime;
+									float percentage = currentDuration >= totalTime ? 1 : currentDuration / totalTime;
 									float xDistance = percentage * (test.EndPosition.Item1 - test.StartPosition.Item1);
 									float yDistance = percentage * (test.EndPosition.Item2 - test.StartPosition.Item2);
 									position = (test.StartPosition.Item1 + xDistance, test.StartPosition.Item2 + yDistance);
@@ -176,7 +179,7 @@ namespace CyvaRex.Subtitle.Renderer
 										if (start < 0) break;
 										float passedTime = currentTime - start;
 										if (passedTime < 0) continue;
-										float percentage = passedTime / totalTime;
+										float percentage = totalTime == 0 ? 1 : passedTime / totalTime;
 										style.PrimaryColour.InvertAlpha();
 										style.SecondaryColour.InvertAlpha();
 										style.BackColour.InvertAlpha();
@@ -198,7 +201,7 @@ namespace CyvaRex.Subtitle.Renderer
 										if (totalTime < 0) break;
 										float currentDuration = currentTime - totalTime;
 										if (currentDuration < 0) continue;
-										float percentage = currentDuration / start;
+										float percentage = start == 0 ? 0 : currentDuration / start;
 										style.PrimaryColour.InvertAlpha();
 										style.SecondaryColour.InvertAlpha();
 										style.BackColour.InvertAlpha();

@@ -82,7 +82,7 @@ namespace CyvaRex
         {
             var names = _attachments.Select(attachment => $"{attachment.Filename} ({attachment.Type})").ToArray();
             var attachmentsList = FindViewById<ListView>(Resource.Id.attachmentsList);
-            attachmentsList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem2, names);
+            attachmentsList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, names);
         }
 
         private void Save()

@@ -77,7 +77,7 @@ namespace CyvaRex
                 builder.SetPositiveButton(GetString(Resource.String.message_ok), delegate (object s, DialogClickEventArgs args)
                 {
                     var name = editText.Text.Replace(",", "").Replace("\n", "");
-                    if (_subtitleStyles.Any(style => style.Name == name))
+                    if (_subtitleStyles.Any(style => style.Name == name && style != _subtitleStyles[_stylesIndex]))
                     {
                         AndroidHelper.MessageBox(this, "Error",
                             $"There already is a style named \"{name}\"");
@@ -139,7 +139,7 @@ namespace CyvaRex
                 {
                     try
                     {
-                        _subtitleStyles[_stylesIndex].Fontsize = float.Parse(editText.Text);
+                        _subtitleStyles[_stylesIndex].Fontsize = float.Parse(editText.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
                         RefreshStyle();
                         ((Dialog)s).Dismiss();
                     }
@@ -158,64 +158,60 @@ namespace CyvaRex
             var stylesSetPrimaryColorButton = FindViewById<Button>(Resource.Id.stylesEditorPickPrimaryColorButton);
             stylesSetPrimaryColorButton.Click += delegate
             {
-                using (var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorPrimaryColor).Color))
+                var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorPrimaryColor).Color);
+                picker.AlphaSliderVisible = true;
+                picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
                 {
-                    picker.AlphaSliderVisible = true;
-                    picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
-                    {
-                        _subtitleStyles[_stylesIndex].PrimaryColour = AssColor.FromAndroidColor(args.Color);
-                        RefreshStyle();
-                    };
-                    picker.Show();
-                }
+                    _subtitleStyles[_stylesIndex].PrimaryColour = AssColor.FromAndroidColor(args.Color);
+                    RefreshStyle();
+                };
+                picker.DismissEvent += delegate { picker.Dispose(); };
+                picker.Show();
             };
 
             // Set secondary color [Button]
             var stylesSetSecondaryColorButton = FindViewById<Button>(Resource.Id.stylesEditorPickSecondaryColorButton);
             stylesSetSecondaryColorButton.Click += delegate
             {
-                using (var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorSecondaryColor).Color))
+                var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorSecondaryColor).Color);
+                picker.AlphaSliderVisible = true;
+                picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
                 {
-                    picker.AlphaSliderVisible = true;
-                    picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
-                    {
-                        _subtitleStyles[_stylesIndex].SecondaryColour = AssColor.FromAndroidColor(args.Color);
-                        RefreshStyle();
-                    };
-                    picker.Show();
-                }
+                    _subtitleStyles[_stylesIndex].SecondaryColour = AssColor.FromAndroidColor(args.Color);
+                    RefreshStyle();
+                };
+                picker.DismissEvent += delegate { picker.Dispose(); };
+                picker.Show();
             };
 
             // Set outline color [Button]
             var stylesSetOutlineColorButton = FindViewById<Button>(Resource.Id.stylesEditorPickOutlineColorButton);
             stylesSetOutlineColorButton.Click += delegate
             {
-                using (var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorOutlineColor).Color))
+                var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorOutlineColor).Color);
+                picker.AlphaSliderVisible = true;
+                picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
                 {
-                    picker.AlphaSliderVisible = true;
-                    picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
-                    {
-                        _subtitleStyles[_stylesIndex].OutlineColour = AssColor.FromAndroidColor(args.Color);
-                        RefreshStyle();
-                    };
-                    picker.Show();
-                }
+                    _subtitleStyles[_stylesIndex].OutlineColour = AssColor.FromAndroidColor(args.Color);
+                    RefreshStyle();
+                };
+                picker.DismissEvent += delegate { picker.Dispose(); };
+                picker.Show();
             };
 
             // Set back color [Button]
             var stylesSetBackColorButton = FindViewById<Button>(Resource.Id.stylesEditorPickBackColorButton);
             stylesSetBackColorButton.Click += delegate
             {
-                using (var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorBackColor).Color))
+                var picker = new ColorPickerDialog(this, FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorBackColor).Color);
+                picker.AlphaSliderVisible = true;
+                picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
                 {
-                    picker.AlphaSliderVisible = true;
-                    picker.ColorChanged += delegate (object o, ColorChangedEventArgs args)
-                    {
-                        _subtitleStyles[_stylesIndex].BackColour = AssColor.FromAndroidColor(args.Color);
-                        RefreshStyle();
-                    };
-                    picker.Show();
-                }
+                    _subtitleStyles[_stylesIndex].BackColour = AssColor.FromAndroidColor(args.Color);
+                    RefreshStyle();
+                };
+                picker.DismissEvent += delegate { picker.Dispose(); };
+                picker.Show();
             };
 
             // Set character spacing [Button]
@@ -234,7 +230,7 @@ namespace CyvaRex
                 {
                     try
                     {
-                        _subtitleStyles[_stylesIndex].Spacing = float.Parse(editText.Text);
+                        _subtitleStyles[_stylesIndex].Spacing = float.Parse(editText.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
                         RefreshStyle();
                         ((Dialog)s).Dismiss();
                     }
@@ -265,7 +261,7 @@ namespace CyvaRex
                 {
                     try
                     {
-                        _subtitleStyles[_stylesIndex].Rotation = float.Parse(editText.Text);
+                        _subtitleStyles[_stylesIndex].Rotation = float.Parse(editText.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
                         RefreshStyle();
                         ((Dialog)s).Dismiss();
                     }
@@ -296,7 +292,7 @@ namespace CyvaRex
                 {
                     try
                     {
-                        _subtitleStyles[_stylesIndex].Outline = float.Parse(editText.Text);
+                        _subtitleStyles[_stylesIndex].Outline = float.Parse(editText.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
                         RefreshStyle();
                         ((Dialog)s).Dismiss();
                     }
@@ -327,7 +323,7 @@ namespace CyvaRex
                 {
                     try
                     {
-                        _subtitleStyles[_stylesIndex].Shadow = float.Parse(editText.Text);
+                        _subtitleStyles[_stylesIndex].Shadow = float.Parse(editText.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
                         RefreshStyle();
                         ((Dialog)s).Dismiss();
                     }
@@ -470,9 +466,9 @@ namespace CyvaRex
                         {
                             try
                             {
-                                _subtitleStyles[_stylesIndex].MarginL = float.Parse(value1.Text);
-                                _subtitleStyles[_stylesIndex].MarginR = float.Parse(value2.Text);
-                                _subtitleStyles[_stylesIndex].MarginV = float.Parse(value3.Text);
+                                _subtitleStyles[_stylesIndex].MarginL = float.Parse(value1.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
+                                _subtitleStyles[_stylesIndex].MarginR = float.Parse(value2.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
+                                _subtitleStyles[_stylesIndex].MarginV = float.Parse(value3.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
                                 RefreshStyle();
                                 ((Dialog)s).Dismiss();
                             }
@@ -509,8 +505,8 @@ namespace CyvaRex
                         {
                             try
                             {
-                                _subtitleStyles[_stylesIndex].ScaleX = float.Parse(pair1.Text);
-                                _subtitleStyles[_stylesIndex].ScaleY = float.Parse(pair2.Text);
+                                _subtitleStyles[_stylesIndex].ScaleX = float.Parse(pair1.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
+                                _subtitleStyles[_stylesIndex].ScaleY = float.Parse(pair2.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
                                 RefreshStyle();
                                 ((Dialog)s).Dismiss();
                             }
@@ -773,11 +769,11 @@ namespace CyvaRex
                         {
                             var filepath = data.GetStringExtra("selected_dir");
                             subData = await SubtitleHelper.ParseSubtitle(filepath);
-                            progress.Hide();
+                            progress.Dismiss();
                         }
                         catch (Exception e)
                         {
-                            progress.Hide();
+                            progress.Dismiss();
                             AndroidHelper.ErrorBox(this, e);
                             return;
                         }

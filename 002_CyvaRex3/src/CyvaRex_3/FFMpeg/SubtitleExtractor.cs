@@ -97,9 +97,12 @@ namespace CyvaRex.FFMpeg
 
             var tokens = time.Split(':');
 
-            int hr = int.Parse(tokens[0]);
-            int min = int.Parse(tokens[1]);
-            float sec = float.Parse(tokens[2], CultureInfo.InvariantCulture);
+            // "N/A" where ffmpeg knows no time
+            if (tokens.Length != 3 || !int.TryParse(tokens[0], out int hr) || !int.TryParse(tokens[1], out int min) ||
+                !float.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float sec))
+            {
+                return -1;
+            }
             int msec = (int) (sec * 1000);
 
             return (hr * 3600000) + (min * 60000) + msec;

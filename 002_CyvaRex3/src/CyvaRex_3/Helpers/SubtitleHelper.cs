@@ -139,13 +139,14 @@ namespace CyvaRex.Helpers
             if (sourceNumbers == null || sourceNumbers.Length == 0) return 0;
             Array.Sort(sourceNumbers);
             int size = sourceNumbers.Length;
-            double position = (size + 1) / 4;
+            // 1-based position of the first quartile, (n + 1) / 4, at least the first number
+            double position = Math.Max(1, (size + 1) / 4d);
          
             if (position % 1 == 0)
-                return sourceNumbers[(int)position];
+                return sourceNumbers[(int)position - 1];
             double fraction = position % 1;
             double whole = position - fraction;
-            return sourceNumbers[(int)whole] * fraction + sourceNumbers[(int)whole + 1] * (1 - fraction);
+            return sourceNumbers[(int)whole - 1] * (1 - fraction) + sourceNumbers[(int)whole] * fraction;
         }
     }
 }

@@ -22,12 +22,13 @@ namespace CyvaRex.FFMpeg.Core
                 return;
             }
             
-            string arch = Android.OS.Build.Supported32BitAbis.First();
+            string arch = Android.OS.Build.Supported32BitAbis.FirstOrDefault() ?? Android.OS.Build.SupportedAbis.First();
             using (Stream stream = Android.App.Application.Context.Assets.Open("ffmpeg_" + arch))
-            using (FileStream file = File.Create(PathToBinary))
+            using (FileStream file = File.Create(PathToBinary + ".part"))
             {
                 stream.CopyTo(file);
             }
+            File.Move(PathToBinary + ".part", PathToBinary, true);
             AndroidHelper.SetFilePermissions(AndroidHelper.DataDir, canRead: true, canWrite: true, canExecute: true);
             AndroidHelper.SetFilePermissions(PathToBinary, canRead: true, canWrite: false, canExecute: true);
         }
@@ -76,6 +77,7 @@ namespace CyvaRex.FFMpeg.Core
             bool finished = false;
 
             process.Start();
+            process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
 
             System.Threading.Tasks.Task.Run(() =>
             {
@@ -120,6 +122,12 @@ namespace CyvaRex.FFMpeg.Core
                 {
                     break;
                 }
+            }
+
+            if (!process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
             }
 
             return process.ExitCode;

@@ -366,7 +366,7 @@ namespace CyvaRex
                                 return;
                             }
 
-                            if (new[] {".mp4", ".mkv", ".avi"}.Contains(Path.GetExtension(path)))
+                            if (new[] {".mp4", ".mkv", ".avi"}.Contains(Path.GetExtension(path).ToLower()))
                             {
                                 RunOnUiThread(() =>
                                 {
@@ -380,7 +380,7 @@ namespace CyvaRex
                                     RunOnUiThread(async () =>
                                     {
                                         string subtitleFile = await SubtitleExtractor.ConvertFileAsync(path);
-                                        progress.Hide();
+                                        progress.Dismiss();
                                         if (string.IsNullOrEmpty(subtitleFile))
                                         {
                                             Toast.MakeText(this, "Could not extract subtitle from the video", ToastLength.Long).Show();
@@ -479,7 +479,7 @@ namespace CyvaRex
                         string newFile = Path.Combine(selectedPath, filename);
                         if (string.IsNullOrEmpty(filename) || filename.Any(f => Path.GetInvalidFileNameChars().Contains(f)))
                         {
-                            progress.Hide();
+                            progress.Dismiss();
                             Toast.MakeText(this, "Invalid filename", ToastLength.Short).Show();
                             CreateNewFileDialog(selectedPath);
                             return;
@@ -487,7 +487,7 @@ namespace CyvaRex
 
                         if (File.Exists(newFile))
                         {
-                            progress.Hide();
+                            progress.Dismiss();
                             Toast.MakeText(this, "A file with the same name already exists", ToastLength.Short).Show();
                             CreateNewFileDialog(selectedPath);
                             return;
@@ -496,7 +496,7 @@ namespace CyvaRex
                         string ext = Path.GetExtension(newFile).ToLower();
                         if (!new[] {".ass", ".srt", ".vtt"}.Contains(ext))
                         {
-                            progress.Hide();
+                            progress.Dismiss();
                             Toast.MakeText(this, "Obreza Subtitle Editor can only create new .ass, .srt, and .vtt subtitle files", ToastLength.Short).Show();
                             CreateNewFileDialog(selectedPath);
                             return;
@@ -528,10 +528,11 @@ namespace CyvaRex
                         };
 
                         await subData.WriteSubtitle(newFile);
-                        progress.Hide();
+                        progress.Dismiss();
                         if (new FileInfo(newFile).Length == 0)
                         {
                             AndroidHelper.ErrorBox(this, new Exception("Unable to write to file for unknown reasons"), false);
+                            return;
                         }
 
                         var intent = new Intent(this, typeof(EditorList));
@@ -541,7 +542,7 @@ namespace CyvaRex
                     }
                     catch (Exception ex)
                     {
-                        progress.Hide();
+                        progress.Dismiss();
                         AndroidHelper.ErrorBox(this, ex, false);
                     }
                 });
