@@ -110,7 +110,6 @@ namespace Android.App
 
         public void Show()
         {
-            if (Disposed) throw new ObjectDisposedException(GetType().FullName);
             if (!IsShowing) Host.Dialogs.Add(this);
         }
 
