@@ -1,4 +1,4 @@
-// Stand-in for the Java library net.ixsalio.ttf behind the 003 binding, in C#: reads the offset table, the table directory and the 'name' table of a TrueType file.
+// Stand-in for the Java library net.ixsalio.ttf behind the TTFNameReader binding, in C#: reads the offset table, the table directory and the 'name' table of a TrueType file.
 using System;
 using System.Collections.Generic;
 using System.IO;
