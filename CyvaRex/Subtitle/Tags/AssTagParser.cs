@@ -14,7 +14,7 @@ namespace CyvaRex.Subtitle.Tags
         {
             string s = "";
             if(ctx.IO.Peek(1) == "(")
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             while(!ctx.IO.Eof && ("\\()".IndexOf(ctx.IO.Peek(1)) < 0))
             {
                 s += ctx.IO.Read(1);
@@ -27,7 +27,7 @@ namespace CyvaRex.Subtitle.Tags
         static List<(string, int)> ComplexArg(ParseContext ctx, string tag, int[] validCounts)
         {
             if(ctx.IO.Read(1) != "(")
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             int depth = 1;
             List<(string, int)> args = new List<(string, int)>();
             string s = "";
@@ -69,7 +69,7 @@ namespace CyvaRex.Subtitle.Tags
                 else s += tmp;
             }
             if(!validCounts.Contains(args.Count)) 
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
                 
             return args;
         }
@@ -83,7 +83,7 @@ namespace CyvaRex.Subtitle.Tags
                 return new List<bool>() { false };
             if(s == "1") 
                 return new List<bool>() { true };
-            throw new BagAssTagArgumentException();
+            throw new BadAssTagArgumentException();
         }
 
         static List<int> IntArg(ParseContext ctx, string tag)
@@ -94,14 +94,14 @@ namespace CyvaRex.Subtitle.Tags
             else if(Single.TryParse(b, CultureInfo.InvariantCulture, out Single n))
                 return new List<int>() { (int) Math.Floor(n) };
             else
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
         }
 
         static List<int> PositiveIntArg(ParseContext ctx, string tag)
         {
             var i = IntArg(ctx, tag);
             if(i == null || i.Count <= 0 || i[0] < 0)
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             return i;
         }
 
@@ -113,14 +113,14 @@ namespace CyvaRex.Subtitle.Tags
             else if(Single.TryParse(b, CultureInfo.InvariantCulture, out Single n))
                 return new List<Single>() { n };
             else
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
         }
 
         static List<Single> PositiveFloatArg(ParseContext ctx, string tag)
         {
             var i = FloatArg(ctx, tag);
             if(i == null || i.Count <= 0 || i[0] < 0) 
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             return i;
         }
 
@@ -137,12 +137,12 @@ namespace CyvaRex.Subtitle.Tags
             {
                 Single[] ff = i.Select(tuple => Single.Parse(tuple.Item1, CultureInfo.InvariantCulture)).ToArray();
                 if(ff.Any(f => f < 0)) 
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 return (ff[0], ff[1]);
             } 
             catch 
             {
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             }
         }
 
@@ -153,15 +153,15 @@ namespace CyvaRex.Subtitle.Tags
             {
                 int[] ii = i.GetRange(0, 3).Select(tuple => int.Parse(tuple.Item1)).ToArray();
                 if(ii.Any(l => l < 0)) 
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 Single[] ff = i.GetRange(3, 4).Select(tuple => Single.Parse(tuple.Item1, CultureInfo.InvariantCulture)).ToArray();
                 if(ff.Any(f => f < 0)) 
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 return (ii[0], ii[1], ii[2], ff[0], ff[1], ff[2], ff[3]);
             } 
             catch 
             {
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             }
         }
 
@@ -193,10 +193,10 @@ namespace CyvaRex.Subtitle.Tags
                         break;
 
                     default:
-                        throw new BagAssTagArgumentException();
+                        throw new BadAssTagArgumentException();
                 }
             }
-            else if(a < 1 || a > 9) throw new BagAssTagArgumentException();
+            else if(a < 1 || a > 9) throw new BadAssTagArgumentException();
             return (a, legacy);
         }
 
@@ -209,7 +209,7 @@ namespace CyvaRex.Subtitle.Tags
             switch(tag) 
             {
                 default:
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 case @"\1c":
                     target = 1;
                     break;
@@ -229,9 +229,9 @@ namespace CyvaRex.Subtitle.Tags
             if(myio.Eof) 
                 return (0, 0, 0, target, isShort);
             if (myio.Read(1) != "&")
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             if (myio.Read(1) != "H")
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             int[] components = new int[3];
             for (int i = 0; i < 3; i++)
             {
@@ -241,12 +241,12 @@ namespace CyvaRex.Subtitle.Tags
                 }
                 catch 
                 {
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 }
             }
             myio.Skip(1);
             if (!myio.Eof)
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             return (components[2], components[1], components[0], target, isShort);
         }
 
@@ -258,7 +258,7 @@ namespace CyvaRex.Subtitle.Tags
             switch(tag) 
             {
                 default:
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 case @"\1a":
                     target = 1;
                     break;
@@ -278,7 +278,7 @@ namespace CyvaRex.Subtitle.Tags
             if (myio.Peek(1) != "&") return (0, target);
             myio.Skip(1);
             if (myio.Read(1) != "H")
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             int value;
             try 
             {
@@ -286,11 +286,11 @@ namespace CyvaRex.Subtitle.Tags
             }
             catch 
             {
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             }
             myio.Skip(1);
             if (!myio.Eof)
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             return (value, target);
         }
 
@@ -300,7 +300,7 @@ namespace CyvaRex.Subtitle.Tags
             switch(tag)
             {
                 default:
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 case @"\k":
                     type = 1;
                     break;
@@ -315,7 +315,7 @@ namespace CyvaRex.Subtitle.Tags
                     break;
             }
             var arg = PositiveFloatArg(ctx, tag);
-            if(arg == null || arg.Count == 0) throw new BagAssTagArgumentException();
+            if(arg == null || arg.Count == 0) throw new BadAssTagArgumentException();
             return (arg[0]*10, type);
         }
 
@@ -323,10 +323,10 @@ namespace CyvaRex.Subtitle.Tags
         {
             var style = PositiveIntArg(ctx, tag);
             if(style == null || style.Count == 0)
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             int s = style[0];
             if(s < 0 || s > 3)
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             return style;
         }
 
@@ -340,12 +340,12 @@ namespace CyvaRex.Subtitle.Tags
             }
             catch 
             {
-                throw new BagAssTagArgumentException();
+                throw new BadAssTagArgumentException();
             }
             if(nums.Length == 6)
             {
                 if(nums[4] < 0 || nums[5] < 0) 
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
             }
             return nums;
         }
@@ -388,22 +388,22 @@ namespace CyvaRex.Subtitle.Tags
             }
             if(acceleration != null) 
             {
-                if(!Single.TryParse((string) acceleration, CultureInfo.InvariantCulture, out Single fff) || fff < 0)
-                    throw new BagAssTagArgumentException();
-                acceleration = fff;
+                if(!Single.TryParse((string) acceleration, CultureInfo.InvariantCulture, out Single fAcceleration) || fAcceleration < 0)
+                    throw new BadAssTagArgumentException();
+                acceleration = fAcceleration;
             }
             if(startTime != null && endTime != null)
             {
                 bool success1 = Single.TryParse((string) startTime, CultureInfo.InvariantCulture, out Single fStartTime);
                 bool success2 = Single.TryParse((string) endTime, CultureInfo.InvariantCulture, out Single fEndTime);
                 if(!success1 || !success2 || fStartTime < 0 || fEndTime < 0)
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 startTime = fStartTime;
                 endTime = fEndTime;
             }
 
             var saveIO = ctx.IO;
-            ctx.IO = new MyIO((string) s, globalPos, ctx.IO.GlobalText);
+            ctx.IO = new MyIO(s, globalPos, ctx.IO.GlobalText);
             var tags = ParseAssTags(ctx).ToList();
             ctx.IO = saveIO;
 
@@ -485,8 +485,8 @@ namespace CyvaRex.Subtitle.Tags
             @"\t"
         };
 
-        private class BagAssTagArgumentException : Exception { 
-            public BagAssTagArgumentException() {}
+        private class BadAssTagArgumentException : Exception { 
+            public BadAssTagArgumentException() {}
         }
 
         private class UnexpectedCurlyBraceException : Exception 
@@ -521,7 +521,7 @@ namespace CyvaRex.Subtitle.Tags
                         Single[] nums = args.Select(arg => Single.Parse(arg.Item1, CultureInfo.InvariantCulture)).ToArray();
                         return new AssTagClipRectangle() { X1 = nums[0], Y1 = nums[1], X2 = nums[2], Y2 = nums[3] , Inverse = inverse };
                     }
-                    throw new BagAssTagArgumentException();
+                    throw new BadAssTagArgumentException();
                 }
             }
             
@@ -639,7 +639,7 @@ namespace CyvaRex.Subtitle.Tags
                 return ret;
             }
 
-            throw new BagAssTagArgumentException();
+            throw new BadAssTagArgumentException();
         }
 
         static List<AssTag> MergeComments(List<AssTag> tags)
