@@ -25,7 +25,7 @@ using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Source;
 using Com.Google.Android.Exoplayer2.Trackselection;
 using Com.Google.Android.Exoplayer2.Upstream;
-using Space = System.Timers.Timer;
+using Timer = System.Timers.Timer;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using Uri = Android.Net.Uri;
 using CheckBox = Android.Widget.CheckBox;
@@ -47,7 +47,7 @@ namespace CyvaRex
         private ImageView _subtitleRenderer;
         private string _path;
 
-        private Space videoRenderTimer;
+        private Timer videoRenderTimer;
         private double videoFramerate = 30d;
         private (int Width, int Height, double FrameRate) videoMetadata;
 
@@ -57,8 +57,8 @@ namespace CyvaRex
 
         private FrameLayout videoContainer;
 
-        private Space autosaveTimer;
-        private Space autosaveLastTimer;
+        private Timer autosaveTimer;
+        private Timer autosaveLastTimer;
         private bool isToPause;
 
         private DateTime lastSavedTime = DateTime.MinValue;
@@ -71,7 +71,7 @@ namespace CyvaRex
         private AssFrameRenderer assRenderer;
         private Uri beforePauseUri;
         private bool prevPlayWhenReady = true;
-        private ScrubListener scrubListner;
+        private ScrubListener scrubListener;
 
         private long prevCurrentPosition;
         private int prevCurrentWindowIndex;
@@ -187,7 +187,6 @@ namespace CyvaRex
 
             Adapter = new SubtitleListAdapter(this, subtitleData);
             _listView.Adapter = Adapter;
-            Adapter = (SubtitleListAdapter) _listView.Adapter;
             videoContainer = FindViewById<FrameLayout>(Resource.Id.exoPlayerContainer);
 
             InitializeExoPlayer();
@@ -196,7 +195,7 @@ namespace CyvaRex
 
             TextView positionView = null;
 
-            videoRenderTimer = new Space { Interval = 1000d / videoFramerate };
+            videoRenderTimer = new Timer { Interval = 1000d / videoFramerate };
             videoRenderTimer.Elapsed += (a, b) =>
             {
                 if (exoPlayer != null)
@@ -229,7 +228,7 @@ namespace CyvaRex
             //Start user-specified autosave interval
             var autosaveInterval = Settings.AutosaveInterval;
 
-            autosaveTimer = new Space();
+            autosaveTimer = new Timer();
             autosaveTimer.Elapsed += (a, b) =>
             {
                 if (Settings.AutosaveInterval != 0)
@@ -244,7 +243,7 @@ namespace CyvaRex
                 autosaveTimer.Start();
             }
 
-            autosaveLastTimer = new Space();
+            autosaveLastTimer = new Timer();
             autosaveLastTimer.Interval = 10000d;
             autosaveLastTimer.Elapsed += (a, b) =>
             {
@@ -1113,7 +1112,7 @@ namespace CyvaRex
                         _listView.SmoothScrollToPositionFromTop(index, 0);
                     }
 
-                    var hexColor = new Color(68, 138, 255);
+                    var highlightColor = new Color(68, 138, 255);
 
                     var defaultTimecodeColor = Settings.DefaultTimecodeColor;
 
@@ -1130,8 +1129,8 @@ namespace CyvaRex
                         return;
                     }
 
-                    item.FindViewById<TextView>(Resource.Id.label_start).SetTextColor(hexColor);
-                    item.FindViewById<TextView>(Resource.Id.label_end).SetTextColor(hexColor);
+                    item.FindViewById<TextView>(Resource.Id.label_start).SetTextColor(highlightColor);
+                    item.FindViewById<TextView>(Resource.Id.label_end).SetTextColor(highlightColor);
 
                     _lastItem = item;
                 });
@@ -1245,13 +1244,13 @@ namespace CyvaRex
 
             var exoPlayerTimeBar = FindViewById<Com.Google.Android.Exoplayer2.UI.DefaultTimeBar>(Resource.Id.exo_progress);
 
-            if (scrubListner != null)
+            if (scrubListener != null)
             {
-                exoPlayerTimeBar.RemoveListener(scrubListner);
+                exoPlayerTimeBar.RemoveListener(scrubListener);
             }
 
-            scrubListner = new ScrubListener(exoPlayer, (position) => { UpdateSubtitleLine(); });
-            exoPlayerTimeBar.AddListener(scrubListner);
+            scrubListener = new ScrubListener(exoPlayer, (position) => { UpdateSubtitleLine(); });
+            exoPlayerTimeBar.AddListener(scrubListener);
 
             //Initialize buffering screen
             var buffering = FindViewById(Resource.Id.bufferingLayout);

@@ -607,10 +607,10 @@ namespace CyvaRex
             var styleNameTextView = FindViewById<TextView>(Resource.Id.stylesEditorStyleTextLabelName);
             var styleFontNameTextView = FindViewById<TextView>(Resource.Id.stylesEditorStyleTextLabelFontname);
             var styleFontSizeTextView = FindViewById<TextView>(Resource.Id.stylesEditorStyleTextLabelFontsize);
-            var stylePrimaryColorTextView = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorPrimaryColor);
-            var styleSecondaryColorTextView = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorSecondaryColor);
-            var styleOutlineColorTextView = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorOutlineColor);
-            var styleBackColorTextView = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorBackColor);
+            var stylePrimaryColorPanel = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorPrimaryColor);
+            var styleSecondaryColorPanel = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorSecondaryColor);
+            var styleOutlineColorPanel = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorOutlineColor);
+            var styleBackColorPanel = FindViewById<ColorPickerPanelView>(Resource.Id.stylesEditorBackColor);
             var styleSpacingTextView = FindViewById<TextView>(Resource.Id.stylesEditorStyleTextLabelSpacing);
             var styleRotationTextView = FindViewById<TextView>(Resource.Id.stylesEditorStyleTextLabelRotation);
             var styleOutlineTextView = FindViewById<TextView>(Resource.Id.stylesEditorStyleTextLabelOutlineWidth);
@@ -624,10 +624,10 @@ namespace CyvaRex
             styleOutlineTextView.Text = string.Format("Outline Width: {0}px", data.Outline);
             styleShadowTextView.Text = string.Format("Shadow Distance: {0}px", data.Shadow);
 
-            stylePrimaryColorTextView.Color = data.PrimaryColour.ToAndroidColor();
-            styleSecondaryColorTextView.Color = data.SecondaryColour.ToAndroidColor();
-            styleOutlineColorTextView.Color = data.OutlineColour.ToAndroidColor();
-            styleBackColorTextView.Color = data.BackColour.ToAndroidColor();
+            stylePrimaryColorPanel.Color = data.PrimaryColour.ToAndroidColor();
+            styleSecondaryColorPanel.Color = data.SecondaryColour.ToAndroidColor();
+            styleOutlineColorPanel.Color = data.OutlineColour.ToAndroidColor();
+            styleBackColorPanel.Color = data.BackColour.ToAndroidColor();
 
             var boldCheckbox = FindViewById<CheckBox>(Resource.Id.stylesEditorBoldCheckbox);
             var italicCheckbox = FindViewById<CheckBox>(Resource.Id.stylesEditorItalicCheckbox);

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using ytl = System.ValueTuple<float, float>;
 
 namespace CyvaRex.Subtitle
 {
@@ -418,7 +417,7 @@ namespace CyvaRex.Subtitle
 
         public float? LetterSpacing { get; set; }
 
-        public ytl? Pivot { get; set; }
+        public (float, float)? Pivot { get; set; }
 
         public float? BlurStrength { get; set; }
 

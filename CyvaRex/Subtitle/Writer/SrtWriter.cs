@@ -21,13 +21,13 @@ namespace CyvaRex.Subtitle.Writer
                         SubtitleItem subtitleItem = validItems[i];
                         writer.WriteLine((i + 1).ToString());
                         writer.WriteLine(GetTimecodeString(subtitleItem.StartTime) + " --> " + GetTimecodeString(subtitleItem.EndTime));
-                        string[] array2 = subtitleItem.Text.Replace("\n", "\\N").Split(new string[]
+                        string[] lines = subtitleItem.Text.Replace("\n", "\\N").Split(new string[]
                         {
                             "\\N"
                         }, StringSplitOptions.None);
-                        for (int j = 0; j < array2.Length; j++)
+                        for (int j = 0; j < lines.Length; j++)
                         {
-                            writer.WriteLine(array2[j]);
+                            writer.WriteLine(lines[j]);
                         }
                         writer.WriteLine("");
                     }
