@@ -457,13 +457,13 @@ namespace CyvaRex
                 return;
             }
 
-            var setFilePickerDir = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
-            var setFilePickerDirView = LayoutInflater.Inflate(Resource.Layout.StringEntryDialog, null);
-            var setFilePickerDirEditText = setFilePickerDirView.FindViewById<EditText>(Resource.Id.TheEditTextDialogField);
-            setFilePickerDirEditText.Text = "";
-            setFilePickerDir.SetView(setFilePickerDirView);
-            setFilePickerDir.SetMessage("Enter the name of the new subtile file");
-            setFilePickerDir.SetPositiveButton(GetString(Resource.String.HintSetFilePickerPathSave), new EventHandler<DialogClickEventArgs>((s, e) =>
+            var newFileDialog = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
+            var newFileDialogView = LayoutInflater.Inflate(Resource.Layout.StringEntryDialog, null);
+            var newFileNameEditText = newFileDialogView.FindViewById<EditText>(Resource.Id.TheEditTextDialogField);
+            newFileNameEditText.Text = "";
+            newFileDialog.SetView(newFileDialogView);
+            newFileDialog.SetMessage("Enter the name of the new subtile file");
+            newFileDialog.SetPositiveButton(GetString(Resource.String.HintSetFilePickerPathSave), new EventHandler<DialogClickEventArgs>((s, e) =>
             {
                 RunOnUiThread(async () =>
                 {
@@ -475,7 +475,7 @@ namespace CyvaRex
                     progress.Show();
                     try
                     {
-                        string filename = setFilePickerDirEditText.Text;
+                        string filename = newFileNameEditText.Text;
                         string newFile = Path.Combine(selectedPath, filename);
                         if (string.IsNullOrEmpty(filename) || filename.Any(f => Path.GetInvalidFileNameChars().Contains(f)))
                         {
@@ -547,8 +547,8 @@ namespace CyvaRex
                     }
                 });
             }));
-            setFilePickerDir.SetNegativeButton(GetString(Resource.String.HintSetFilePickerPathCancel), new EventHandler<DialogClickEventArgs>((s, e) => { ((AndroidX.AppCompat.App.AlertDialog) s).Dismiss(); }));
-            setFilePickerDir.Create().Show();
+            newFileDialog.SetNegativeButton(GetString(Resource.String.HintSetFilePickerPathCancel), new EventHandler<DialogClickEventArgs>((s, e) => { ((AndroidX.AppCompat.App.AlertDialog) s).Dismiss(); }));
+            newFileDialog.Create().Show();
         }
 
         private void SetupLayoutWithAds()
@@ -595,14 +595,14 @@ namespace CyvaRex
         {
             if (string.IsNullOrEmpty(_intentRedirectTo))
             {
-                var logPath = Path.Combine(AndroidHelper.ExtDataDir.ToString(), "crash.txt");
+                var logPath = Path.Combine(AndroidHelper.ExtDataDir, "crash.txt");
                 if (File.Exists(logPath))
                 {
                     new AndroidX.AppCompat.App.AlertDialog.Builder(this).SetTitle("Crash")
                         .SetMessage($"The application crashed during the last session and saved a log file to \"{AndroidHelper.ExtDataDir}\". We strongly recommend you to send this log file to the developer. What would you like to do with it?")
                         .SetPositiveButton("Save", (a, b) =>
                         {
-                            var outputFile = Path.Combine(AndroidHelper.ExtDataDir.ToString(), $"ObmeRexLog-{DateTime.Now:yyyyMMdd-hhmmss}-{AndroidHelper.GetUniqueKey(8)}.txt");
+                            var outputFile = Path.Combine(AndroidHelper.ExtDataDir, $"ObmeRexLog-{DateTime.Now:yyyyMMdd-hhmmss}-{AndroidHelper.GetUniqueKey(8)}.txt");
                             File.Move(logPath, outputFile);
                             AndroidHelper.MessageBox(this, "Success", $"Successfully saved log file as \"{outputFile}\"");
                         }).SetNegativeButton("Ignore and Delete", (a, b) =>
@@ -636,7 +636,7 @@ namespace CyvaRex
         {
             RunOnUiThread(() =>
             {
-                if ((int) Build.VERSION.SdkInt < 23)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.M)
                 {
                     RedirectToEditor();
                     return;

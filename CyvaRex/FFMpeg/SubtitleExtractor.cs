@@ -35,7 +35,6 @@ namespace CyvaRex.FFMpeg
                 args.Add(QuoteArgument(outputPath));
 
                 int total = 0;
-                int current;
                 
                 await Library.Run(String.Join(" ", args), (s) =>
                 {
@@ -51,9 +50,7 @@ namespace CyvaRex.FFMpeg
                     {
                         return;
                     }
-                    current = time;
-
-                    onProgress?.Invoke(current, total);
+                    onProgress?.Invoke(time, total);
                 });
 
                 return File.Exists(outputPath) && new FileInfo(outputPath).Length > 0 ? outputPath : null;
@@ -86,9 +83,7 @@ namespace CyvaRex.FFMpeg
 
             text = text.Substring(0, index2);
 
-            var time = GetTimeMsec(text);
-
-            return time;
+            return GetTimeMsec(text);
         }
 
         static int GetTimeMsec(string time)

@@ -58,7 +58,7 @@ namespace CyvaRex.Helpers
         {
             HashSet<string> directories = new HashSet<string>();
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 File[] externalCacheDirs = GetExternalFilesDirs(context, null);
                 foreach (var file in externalCacheDirs)
@@ -89,7 +89,7 @@ namespace CyvaRex.Helpers
         static string GetEmulatedStorageTarget()
         {
             string rawStorageId = "";
-            if ((int)Build.VERSION.SdkInt >= 17)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
             {
                 string path = global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
                 var folders = path.Split("/");
@@ -131,7 +131,7 @@ namespace CyvaRex.Helpers
 
         static File[] GetExternalFilesDirs(Context context, string type)
         {
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 return context.GetExternalFilesDirs(type);
             }

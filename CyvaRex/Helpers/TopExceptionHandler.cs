@@ -50,7 +50,7 @@ namespace CyvaRex.Helpers
             try
             {
                 string fileName = "crash.txt";
-                string filePath = System.IO.Path.Combine(AndroidHelper.ExtDataDir.ToString(), fileName);
+                string filePath = System.IO.Path.Combine(AndroidHelper.ExtDataDir, fileName);
                 System.IO.File.WriteAllText(filePath, report);
             }
             catch

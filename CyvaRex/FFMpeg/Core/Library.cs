@@ -54,8 +54,7 @@ namespace CyvaRex.FFMpeg.Core
                     }
                 });
 
-                var t = await source.Task;
-                return t;
+                return await source.Task;
             }
             catch (Exception)
             {

@@ -7,6 +7,9 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
+        JellyBeanMr1 = 17,
+        Kitkat = 19,
+        M = 23,
         Q = 29
     }
 
