@@ -74,108 +74,108 @@ namespace CyvaRex.Subtitle.Renderer
 
 				var tags = realitem.Tags;
 				(float, float)? position = null;
-				float? rotationZ = null;
+				float? baselineOffset = null;
 				if (tags != null)
 				{
 					foreach (var tag in tags)
 					{
 						switch (tag)
 						{
-							case AssTagBorder test: style.Outline = test.Size; break;
-							case AssTagXBorder test: style.Outline = test.Size; break;
-							case AssTagYBorder test: style.Outline = test.Size; break;
-							case AssTagShadow test: style.Shadow = test.Size; break;
-							case AssTagXShadow test: style.ShadowX = test.Size; break;
-							case AssTagYShadow test: style.ShadowY = test.Size; break;
-							case AssTagLetterSpacing test: style.LetterSpacing = test.Spacing; break;
-							case AssTagPosition test: position = test.Position; break;
-							case AssTagRotationOrigin test: style.Pivot = test.Position; break;
-							case AssTagMove test:
+							case AssTagBorder border: style.Outline = border.Size; break;
+							case AssTagXBorder xBorder: style.Outline = xBorder.Size; break;
+							case AssTagYBorder yBorder: style.Outline = yBorder.Size; break;
+							case AssTagShadow shadow: style.Shadow = shadow.Size; break;
+							case AssTagXShadow xShadow: style.ShadowX = xShadow.Size; break;
+							case AssTagYShadow yShadow: style.ShadowY = yShadow.Size; break;
+							case AssTagLetterSpacing letterSpacing: style.LetterSpacing = letterSpacing.Spacing; break;
+							case AssTagPosition pos: position = pos.Position; break;
+							case AssTagRotationOrigin origin: style.Pivot = origin.Position; break;
+							case AssTagMove move:
 								{
 									float start;
 									float end;
-									if (test.StartTime == 0 && test.EndTime == 0)
+									if (move.StartTime == 0 && move.EndTime == 0)
 									{
 										start = realitem.StartTime;
 										end = realitem.EndTime;
 									}
 									else
 									{
-										start = realitem.StartTime + test.StartTime;
-										end = realitem.StartTime + test.EndTime;
+										start = realitem.StartTime + move.StartTime;
+										end = realitem.StartTime + move.EndTime;
 									}
 									float totalTime = end - start;
 									if (totalTime < 0) break;
 									float currentDuration = currentTime - start;
 									if (currentDuration < 0) continue;
 									float percentage = currentDuration >= totalTime ? 1 : currentDuration / totalTime;
-									float xDistance = percentage * (test.EndPosition.Item1 - test.StartPosition.Item1);
-									float yDistance = percentage * (test.EndPosition.Item2 - test.StartPosition.Item2);
-									position = (test.StartPosition.Item1 + xDistance, test.StartPosition.Item2 + yDistance);
+									float xDistance = percentage * (move.EndPosition.Item1 - move.StartPosition.Item1);
+									float yDistance = percentage * (move.EndPosition.Item2 - move.StartPosition.Item2);
+									position = (move.StartPosition.Item1 + xDistance, move.StartPosition.Item2 + yDistance);
 									break;
 								}
-							case AssTagFadeComplex test:
+							case AssTagFadeComplex fade:
 								{
-									if (currentTime >= realitem.StartTime && currentTime <= realitem.StartTime + test.Time1)
+									if (currentTime >= realitem.StartTime && currentTime <= realitem.StartTime + fade.Time1)
 									{
-										style.PrimaryColour.A = (int)test.Alpha1;
-										style.SecondaryColour.A = (int)test.Alpha1;
-										style.BackColour.A = (int)test.Alpha1;
-										style.OutlineColour.A = (int)test.Alpha1;
+										style.PrimaryColour.A = fade.Alpha1;
+										style.SecondaryColour.A = fade.Alpha1;
+										style.BackColour.A = fade.Alpha1;
+										style.OutlineColour.A = fade.Alpha1;
 									}
-									else if (currentTime >= realitem.StartTime + test.Time1 && currentTime <= realitem.StartTime + test.Time2)
+									else if (currentTime >= realitem.StartTime + fade.Time1 && currentTime <= realitem.StartTime + fade.Time2)
 									{
-										float start = realitem.StartTime + test.Time1;
-										float end = realitem.StartTime + test.Time2;
-										float totalTime = test.Time2 - test.Time1;
+										float start = realitem.StartTime + fade.Time1;
+										float end = realitem.StartTime + fade.Time2;
+										float totalTime = fade.Time2 - fade.Time1;
 										if (start < 0) break;
 										float passedTime = currentTime - start;
 										if (passedTime < 0) continue;
 										float percentage = passedTime / totalTime;
-										int alpha = (int)Math.Round((percentage * (test.Alpha2 - test.Alpha1)) + test.Alpha1);
+										int alpha = (int)Math.Round((percentage * (fade.Alpha2 - fade.Alpha1)) + fade.Alpha1);
 										style.PrimaryColour.A = alpha;
 										style.SecondaryColour.A = alpha;
 										style.BackColour.A = alpha;
 										style.OutlineColour.A = alpha;
 									}
-									else if (currentTime >= realitem.StartTime + test.Time2 && currentTime <= realitem.StartTime + test.Time3)
+									else if (currentTime >= realitem.StartTime + fade.Time2 && currentTime <= realitem.StartTime + fade.Time3)
 									{
-										style.PrimaryColour.A = (int)test.Alpha2;
-										style.SecondaryColour.A = (int)test.Alpha2;
-										style.BackColour.A = (int)test.Alpha2;
-										style.OutlineColour.A = (int)test.Alpha2;
+										style.PrimaryColour.A = fade.Alpha2;
+										style.SecondaryColour.A = fade.Alpha2;
+										style.BackColour.A = fade.Alpha2;
+										style.OutlineColour.A = fade.Alpha2;
 									}
-									else if (currentTime >= realitem.StartTime + test.Time3 && currentTime <= realitem.StartTime + test.Time4)
+									else if (currentTime >= realitem.StartTime + fade.Time3 && currentTime <= realitem.StartTime + fade.Time4)
 									{
-										float start = realitem.StartTime + test.Time3;
-										float end = realitem.StartTime + test.Time4;
-										float totalTime = test.Time4 - test.Time3;
+										float start = realitem.StartTime + fade.Time3;
+										float end = realitem.StartTime + fade.Time4;
+										float totalTime = fade.Time4 - fade.Time3;
 										if (start < 0) break;
 										float passedTime = currentTime - start;
 										if (passedTime < 0) continue;
 										float percentage = passedTime / totalTime;
-										int alpha = (int)Math.Round((percentage * (test.Alpha3 - test.Alpha2)) + test.Alpha2);
+										int alpha = (int)Math.Round((percentage * (fade.Alpha3 - fade.Alpha2)) + fade.Alpha2);
 										style.PrimaryColour.A = alpha;
 										style.SecondaryColour.A = alpha;
 										style.BackColour.A = alpha;
 										style.OutlineColour.A = alpha;
 									}
-									else if (currentTime >= realitem.StartTime + test.Time4 && currentTime <= realitem.EndTime)
+									else if (currentTime >= realitem.StartTime + fade.Time4 && currentTime <= realitem.EndTime)
 									{
-										style.PrimaryColour.A = (int)test.Alpha3;
-										style.SecondaryColour.A = (int)test.Alpha3;
-										style.BackColour.A = (int)test.Alpha3;
-										style.OutlineColour.A = (int)test.Alpha3;
+										style.PrimaryColour.A = fade.Alpha3;
+										style.SecondaryColour.A = fade.Alpha3;
+										style.BackColour.A = fade.Alpha3;
+										style.OutlineColour.A = fade.Alpha3;
 									}
 									break;
 								}
-							case AssTagFade test:
+							case AssTagFade fade:
 								{
-									if (currentTime >= realitem.StartTime && currentTime <= realitem.StartTime + test.StartTime)
+									if (currentTime >= realitem.StartTime && currentTime <= realitem.StartTime + fade.StartTime)
 									{
 										float start = realitem.StartTime;
-										float end = realitem.StartTime + test.StartTime;
-										float totalTime = test.StartTime;
+										float end = realitem.StartTime + fade.StartTime;
+										float totalTime = fade.StartTime;
 										if (start < 0) break;
 										float passedTime = currentTime - start;
 										if (passedTime < 0) continue;
@@ -193,11 +193,11 @@ namespace CyvaRex.Subtitle.Renderer
 										style.BackColour.InvertAlpha();
 										style.OutlineColour.InvertAlpha();
 									}
-									else if (currentTime <= realitem.EndTime && currentTime >= realitem.EndTime - test.EndTime)
+									else if (currentTime <= realitem.EndTime && currentTime >= realitem.EndTime - fade.EndTime)
 									{
-										float totalTime = realitem.EndTime - test.EndTime;
+										float totalTime = realitem.EndTime - fade.EndTime;
 										float end = realitem.EndTime;
-										float start = test.EndTime;
+										float start = fade.EndTime;
 										if (totalTime < 0) break;
 										float currentDuration = currentTime - totalTime;
 										if (currentDuration < 0) continue;
@@ -217,21 +217,21 @@ namespace CyvaRex.Subtitle.Renderer
 									}
 									break;
 								}
-							case AssTagZRotation test: style.Rotation = test.Angle; break;
-							case AssTagFontName test: style.Fontname = test.Name; break;
-							case AssTagFontXScale test: style.ScaleX = test.Scale; break;
-							case AssTagFontSize test: style.Fontsize = test.Size; break;
-							case AssTagFontEncoding test: style.Encoding = test.Encoding; break;
-							case AssTagBlurEdges test: style.BlurStrength = test.Times; break;
-							case AssTagBlurEdgesGauss test: style.BlurStrength = test.Weight; break;
-							case AssTagItalic test: style.Italic = test.Enabled; break;
-							case AssTagBold test: style.Bold = test.Enabled; break;
-							case AssTagStrikeout test: style.Strikeout = test.Enabled; break;
-							case AssTagUnderline test: style.Underline = test.Enabled; break;
-							case AssTagKaraoke test:
+							case AssTagZRotation rotation: style.Rotation = rotation.Angle; break;
+							case AssTagFontName fontName: style.Fontname = fontName.Name; break;
+							case AssTagFontXScale xScale: style.ScaleX = xScale.Scale; break;
+							case AssTagFontSize fontSize: style.Fontsize = fontSize.Size; break;
+							case AssTagFontEncoding encoding: style.Encoding = encoding.Encoding; break;
+							case AssTagBlurEdges blur: style.BlurStrength = blur.Times; break;
+							case AssTagBlurEdgesGauss blur: style.BlurStrength = blur.Weight; break;
+							case AssTagItalic italic: style.Italic = italic.Enabled; break;
+							case AssTagBold bold: style.Bold = bold.Enabled; break;
+							case AssTagStrikeout strikeout: style.Strikeout = strikeout.Enabled; break;
+							case AssTagUnderline underline: style.Underline = underline.Enabled; break;
+							case AssTagKaraoke karaoke:
 								{
-									int centiseconds = (int)Math.Floor(test.Duration / 10);
-									switch (test.KaraokeType)
+									int centiseconds = (int)Math.Floor(karaoke.Duration / 10);
+									switch (karaoke.KaraokeType)
 									{
 										case 1: break;
 										case 2: break;
@@ -240,34 +240,34 @@ namespace CyvaRex.Subtitle.Renderer
 									}
 									break;
 								}
-							case AssTagWrapStyle test: break;
-							case AssTagResetStyle test: break;
-							case AssTagAlpha test:
+							case AssTagWrapStyle wrapStyle: break;
+							case AssTagResetStyle reset: break;
+							case AssTagAlpha alpha:
 								{
-									switch (test.Target)
+									switch (alpha.Target)
 									{
-										case 1: style.PrimaryColour.A = test.Value; break;
-										case 2: style.SecondaryColour.A = test.Value; break;
-										case 3: style.OutlineColour.A = test.Value; break;
-										case 4: style.BackColour.A = test.Value; break;
+										case 1: style.PrimaryColour.A = alpha.Value; break;
+										case 2: style.SecondaryColour.A = alpha.Value; break;
+										case 3: style.OutlineColour.A = alpha.Value; break;
+										case 4: style.BackColour.A = alpha.Value; break;
 									}
 									break;
 								}
-							case AssTagColor test:
+							case AssTagColor color:
 								{
-									switch (test.Target)
+									switch (color.Target)
 									{
-										case 1: style.PrimaryColour = new AssColor(style.PrimaryColour.A, test.Red, test.Green, test.Blue); break;
-										case 2: style.SecondaryColour = new AssColor(style.SecondaryColour.A, test.Red, test.Green, test.Blue); break;
-										case 3: style.OutlineColour = new AssColor(style.OutlineColour.A, test.Red, test.Green, test.Blue); break;
-										case 4: style.BackColour = new AssColor(style.BackColour.A, test.Red, test.Green, test.Blue); break;
+										case 1: style.PrimaryColour = new AssColor(style.PrimaryColour.A, color.Red, color.Green, color.Blue); break;
+										case 2: style.SecondaryColour = new AssColor(style.SecondaryColour.A, color.Red, color.Green, color.Blue); break;
+										case 3: style.OutlineColour = new AssColor(style.OutlineColour.A, color.Red, color.Green, color.Blue); break;
+										case 4: style.BackColour = new AssColor(style.BackColour.A, color.Red, color.Green, color.Blue); break;
 									}
 									break;
 								}
-							case AssTagAlignment test: style.Alignment = test.Alignment; break;
-							case AssTagBaselineOffset test: rotationZ = test.Y; break;
-							case AssTagDraw test: break;
-							case AssTagAnimation test: break;
+							case AssTagAlignment alignment: style.Alignment = alignment.Alignment; break;
+							case AssTagBaselineOffset baseline: baselineOffset = baseline.Y; break;
+							case AssTagDraw drawing: break;
+							case AssTagAnimation animation: break;
 						}
 					}
 				}
@@ -346,7 +346,7 @@ namespace CyvaRex.Subtitle.Renderer
 				float lineSpacing = style.Fontsize * 0.25f;
 
 				StaticLayout staticLayout;
-				if ((int)Build.VERSION.SdkInt < 23)
+				if (Build.VERSION.SdkInt < BuildVersionCodes.M)
 					staticLayout = new StaticLayout(new Java.Lang.String(text), 0, text.Length, textPaint, canvasWidth, Layout.Alignment.AlignNormal, 1f, lineSpacing, false, null, 0);
 				else
 				{
@@ -359,7 +359,6 @@ namespace CyvaRex.Subtitle.Renderer
 					staticLayout = builder.Build();
 				}
 
-				float textSize = style.Fontsize;
 				var fontMetrics = textPaint.GetFontMetrics();
 				float topToAscent = fontMetrics.Ascent - fontMetrics.Top;
 
@@ -427,8 +426,8 @@ namespace CyvaRex.Subtitle.Renderer
 					textYPosition = position.Value.Item2;
 				}
 
-				if (rotationZ != null)
-					textYPosition += rotationZ.Value;
+				if (baselineOffset != null)
+					textYPosition += baselineOffset.Value;
 
 				if (style.Rotation != 0)
 				{
